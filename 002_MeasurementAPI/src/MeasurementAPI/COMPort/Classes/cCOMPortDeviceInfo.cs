@@ -1,0 +1,28 @@
+namespace MeasurementAPI.COMPort.Classes
+{
+    internal class cCOMPortDeviceInfo
+    {
+        private const string DEFAULT_NAME = "no device";
+        private const string DEFAULT_COM_PORT = "no comport";
+        #region - - - - - - Member - - - - - -
+
+        public string m_device_name;
+        public string m_device_comport_name;
+        public bool m_device_comport_in_use;
+        public bool m_device_is_active;
+
+        #endregion
+
+        #region - - - - - - Constructors - - - - - -
+
+        public cCOMPortDeviceInfo()
+        {
+            m_device_name = DEFAULT_NAME;
+            m_device_comport_name = DEFAULT_COM_PORT;
+            m_device_comport_in_use = false;
+            m_device_is_active = false;
+        }
+
+        #endregion
+    }
+}

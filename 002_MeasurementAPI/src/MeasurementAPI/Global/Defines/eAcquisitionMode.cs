@@ -1,0 +1,9 @@
+namespace MeasurementAPI.Global.Defines
+{
+    public enum eAcquisitionMode
+    {
+        SINGLE_SEQUENCE,
+        RUN,
+        STOP
+    }
+}

@@ -1,0 +1,7 @@
+namespace MeasurementAPI.Global.Defines
+{
+    public enum eLightMeterRange
+    {
+        AUTO
+    }
+}

@@ -1,0 +1,8 @@
+namespace MeasurementAPI.Global.Defines
+{
+    public enum eMultimeterRange
+    {
+        AUTO,
+        FIXED
+    }
+}

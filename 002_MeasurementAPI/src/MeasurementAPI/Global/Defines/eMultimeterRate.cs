@@ -1,0 +1,9 @@
+namespace MeasurementAPI.Global.Defines
+{
+    public enum eMultimeterRate
+    {
+        SLOW,
+        MEDIUM,
+        FAST
+    }
+}

@@ -1,0 +1,8 @@
+namespace MeasurementAPI.Global.Defines
+{
+    public enum eScopeTriggerMode
+    {
+        NORMAL,
+        AUTO
+    }
+}

@@ -1,0 +1,9 @@
+namespace MeasurementAPI.Global.Defines
+{
+    public enum eScopeVerticalCoupling
+    {
+        AC,
+        DC,
+        GROUND
+    }
+}
