@@ -1948,8 +1948,7 @@ namespace MeasurementAPI
 						//
 						case MeasurementAPI.Fluke.cFlukeFrame.eFlukeCommand.MEASURE:
 							if ((frame.m_command == MeasurementAPI.Fluke.cFlukeFrame.eFlukeCommand.ACK_MEASURE) ||
-									(frame.m_command == MeasurementAPI.Fluke.cFlukeFrame.eFlukeCommand.ACKNOWLEDGE) ||
-									(frame.m_command == MeasurementAPI.Fluke.cFlukeFrame.eFlukeCommand.ACK_REPEAT))
+									(frame.m_command == MeasurementAPI.Fluke.cFlukeFrame.eFlukeCommand.ACKNOWLEDGE))
 							{
 								retval = true;
 
@@ -2218,7 +2217,8 @@ namespace MeasurementAPI
 				frame.ToBytes(data);
 
 				// add
-				cAPICommand command_data = new cAPICommand(data, (int)frame.m_command << 16 | m_frame_id, m_retries, 1);
+				bool answered = (frame.m_command != MeasurementAPI.Tektronix.cTektronixFrame.eTektronixCommand.PRINT); // the scope does not answer a hardcopy
+				cAPICommand command_data = new cAPICommand(data, (int)frame.m_command << 16 | m_frame_id, answered ? m_retries : -1, answered ? 1 : 0);
 				bool send_ok = SendDataWithRetry(command_data);
 				if (send_ok == true)
 				{
@@ -2404,8 +2404,7 @@ namespace MeasurementAPI
 						//
 						case MeasurementAPI.Extech.cExtechFrame.eExtechCommand.MEASURE:
 							if ((frame.m_command == MeasurementAPI.Extech.cExtechFrame.eExtechCommand.ACK_MEASURE) ||
-									(frame.m_command == MeasurementAPI.Extech.cExtechFrame.eExtechCommand.ACKNOWLEDGE) || 
-									(frame.m_command == MeasurementAPI.Extech.cExtechFrame.eExtechCommand.ACK_REPEAT))
+									(frame.m_command == MeasurementAPI.Extech.cExtechFrame.eExtechCommand.ACKNOWLEDGE))
 							{
 								retval = true;
 
@@ -2619,7 +2618,10 @@ namespace MeasurementAPI
 						//
 						// read return...
 						//
-						case MeasurementAPI.Korad.cKoradFrame.eKoradCommand.ACK_READ_VALUE:
+						case MeasurementAPI.Korad.cKoradFrame.eKoradCommand.READ_CONFIGURED_VOLTAGE:
+						case MeasurementAPI.Korad.cKoradFrame.eKoradCommand.READ_CONFIGURED_CURRENT:
+						case MeasurementAPI.Korad.cKoradFrame.eKoradCommand.READ_ACTUAL_VOLTAGE:
+						case MeasurementAPI.Korad.cKoradFrame.eKoradCommand.READ_ACTUAL_CURRENT:
 							retval = (frame.m_command == MeasurementAPI.Korad.cKoradFrame.eKoradCommand.ACK_READ_VALUE);
 
 							// adapt to last frame id ever got send
@@ -2646,7 +2648,8 @@ namespace MeasurementAPI
 				frame.ToBytes(data);
 
 				// add
-				cAPICommand command_data = new cAPICommand(data, (int)frame.m_command << 16 | m_frame_id, m_retries, 1);
+				bool read_command = (frame.m_command >= MeasurementAPI.Korad.cKoradFrame.eKoradCommand.READ_CONFIGURED_VOLTAGE); // set commands get no answer
+				cAPICommand command_data = new cAPICommand(data, (int)frame.m_command << 16 | m_frame_id, read_command ? m_retries : -1, read_command ? 1 : 0);
 				bool send_ok = SendDataWithRetry(command_data);
 				if (send_ok == true)
 				{
@@ -3055,7 +3058,7 @@ namespace MeasurementAPI
 			{
 			case eHardwareDeviceType.FLUKE_8808A:
 			case eHardwareDeviceType.FLUKE_8846A:
-				if (range == eMultimeterRange.AUTO_RANGE)
+				if (range == eMultimeterRange.AUTO)
 				{
 					return this.SendFlukeFrame(MeasurementAPI.Fluke.cFlukeFrame.eFlukeCommand.CONFIGURE_AUTO_RANGE, channel);
 				}
@@ -3143,7 +3146,7 @@ namespace MeasurementAPI
 			switch (m_connected_communication_type)
 			{
 			case eHardwareDeviceType.TEKTRONIX_TDS2014:
-				return this.SendTektronixFrame(MeasurementAPI.Tektronix.cTektronixFrame.eTektronixCommand.CONFIGURE_VERTICAL, volt_in_v_per_div, volt_in_v_offset, coupling, inverted, channel);
+				return this.SendTektronixFrame(MeasurementAPI.Tektronix.cTektronixFrame.eTektronixCommand.CONFIGURE_VERTICAL, volt_in_v_per_div, volt_in_v_offset, coupling, inverted ?? false, channel);
 			}
 
 			return eMeasurementResult.UNKNOWN;
@@ -3327,7 +3330,7 @@ namespace MeasurementAPI
 			switch (m_connected_communication_type)
 			{
 			case eHardwareDeviceType.RS232:
-				return this.SendRS232Frame(MeasurementAPI.RS232.cRS232Frame.eRS232Command.SEND_RS232_DATA, rs232_data);
+				return this.SendRS232Frame(MeasurementAPI.RS232.cRS232Frame.eRS232Command.DATA, rs232_data);
 			}
 
 			return eMeasurementResult.UNKNOWN;
@@ -3392,7 +3395,7 @@ namespace MeasurementAPI
 			switch (m_connected_communication_type)
 			{
 			case eHardwareDeviceType.BGLIB:
-				return this.SendBGLIBFrame(MeasurementAPI.BGLIB.cBGLIBFrame.eBGLIBCommand.BLE_DISCOVER_TIMING, (int)mode, (int)interval, (int)window);
+				return this.SendBGLIBFrame(MeasurementAPI.BGLIB.cBGLIBFrame.eBGLIBCommand.BLE_DISCOVER_SET_SCAN_TIMINGS, (int)mode, (int)interval, (int)window);
 			}
 
 			return eMeasurementResult.UNKNOWN;
@@ -3406,7 +3409,7 @@ namespace MeasurementAPI
 			switch (m_connected_communication_type)
 			{
 			case eHardwareDeviceType.TMCL:
-				return this.SendTMCLFrame(MeasurementAPI.TMCL.cTMCLFrame.eTMCLCommand.STOP, (byte)0x01);
+				return this.SendTMCLFrame(MeasurementAPI.TMCL.cTMCLFrame.eTMCLCommand.STOP_MOVEMENT, (byte)0x01);
 			}
 
 			return eMeasurementResult.UNKNOWN;
@@ -3416,7 +3419,7 @@ namespace MeasurementAPI
 			switch (m_connected_communication_type)
 			{
 			case eHardwareDeviceType.TMCL:
-				return this.SendTMCLFrame(MeasurementAPI.TMCL.cTMCLFrame.eTMCLCommand.ROTATE_RELATIVE_OR_ABSOLUTE, (byte)0x01, (byte)0x00, (byte)0x00, position);
+				return this.SendTMCLFrame(MeasurementAPI.TMCL.cTMCLFrame.eTMCLCommand.MOVE_TO_POSITION, (byte)0x01, (byte)0x00, (byte)0x00, position);
 			}
 
 			return eMeasurementResult.UNKNOWN;
@@ -3426,7 +3429,7 @@ namespace MeasurementAPI
 			switch (m_connected_communication_type)
 			{
 			case eHardwareDeviceType.TMCL:
-				return this.SendTMCLFrame(MeasurementAPI.TMCL.cTMCLFrame.eTMCLCommand.ROTATE_RELATIVE_OR_ABSOLUTE, (byte)0x01, (byte)0x01, (byte)0x00, position);
+				return this.SendTMCLFrame(MeasurementAPI.TMCL.cTMCLFrame.eTMCLCommand.MOVE_TO_POSITION, (byte)0x01, (byte)0x01, (byte)0x00, position);
 			}
 
 			return eMeasurementResult.UNKNOWN;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using GalvoDex.Global;
+using Defines = GalvoDex.Global.Defines;
 using System.IO;
 using System.IO.Ports;
 using System.Management;
@@ -72,12 +73,12 @@ namespace GalvoDex.COMPort
             return m_is_initialized;
         }
 
-        public bool GetConnectionList(List<cBravilixConnectionInfo> bravilix_connection_list)
+        public bool GetConnectionList(List<cProbitConnectionInfo> bravilix_connection_list)
         {
             return DoDeviceDiscovery(bravilix_connection_list, true);
         }
 
-        public bool GetConnectionList(List<cBravilixConnectionInfo> bravilix_connection_list, bool filter)
+        public bool GetConnectionList(List<cProbitConnectionInfo> bravilix_connection_list, bool filter)
         {
             return DoDeviceDiscovery(bravilix_connection_list, filter);
         }
@@ -202,16 +203,16 @@ namespace GalvoDex.COMPort
 
 /**********************************************************************/
 
-        private bool DoDeviceDiscovery(List<cBravilixConnectionInfo> bravilix_connection_list, bool filter)
+        private bool DoDeviceDiscovery(List<cProbitConnectionInfo> bravilix_connection_list, bool filter)
         {
             if ((m_comport_client != null) && (bravilix_connection_list != null) && (m_is_initialized) && (!m_comport_client.IsOpen))
             {
                 ScanPorts(filter);
 
-                List<cBravilixConnectionInfo> other_connection_list = new List<cBravilixConnectionInfo>();
+                List<cProbitConnectionInfo> other_connection_list = new List<cProbitConnectionInfo>();
                 for (int i = 0; i < m_comport_device_info.Count; ++i)
                 {
-                    cBravilixConnectionInfo bravilix_connection_info = new cBravilixConnectionInfo(Defines.ePhysicalLayerType.COMPORT, i, m_comport_device_info[i].m_device_name,
+                    cProbitConnectionInfo bravilix_connection_info = new cProbitConnectionInfo(Defines.ePhysicalLayerType.COMPORT, i, m_comport_device_info[i].m_device_name,
                                                                                    m_comport_device_info[i].m_device_comport_name, m_comport_device_info[i].m_device_id,
                                                                                    m_comport_device_info[i].m_device_comport_in_use, m_comport_device_info[i].m_device_is_active);
 
@@ -237,7 +238,7 @@ namespace GalvoDex.COMPort
                 // duplicated된 장치를 filter해주는 코드. 
                 while (other_connection_list.Count > 0)
                 {
-                    cBravilixConnectionInfo other_connection = other_connection_list[0];
+                    cProbitConnectionInfo other_connection = other_connection_list[0];
 
                     int index = -1;
                     for (int i = 0; i < bravilix_connection_list.Count; ++i)
@@ -277,7 +278,7 @@ namespace GalvoDex.COMPort
 
                     if (device_name.Contains("FTDIBUS\\VID_0403+PID_D047+"))
                     {
-                        comport_device_info.m_device_name = Defines.eHardwareDeviceType.BRAVILIX_LAB2.ToString();
+                        comport_device_info.m_device_name = Defines.eHardwareDeviceType.PROBIT_LAB2.ToString();
                         baudrate = 921600;
                         check = true;
                     }
@@ -295,19 +296,19 @@ namespace GalvoDex.COMPort
                     }
                     else if (device_name.Contains("FTDIBUS\\VID_0403+PID_D045+"))
                     {
-                        comport_device_info.m_device_name = Defines.eHardwareDeviceType.BRAVILIX_DIAGNOSTIC.ToString();
+                        comport_device_info.m_device_name = Defines.eHardwareDeviceType.PROBIT_DIAGNOSTIC.ToString();
                         baudrate = 921600;
                         check = true;
                     }
                     else if (device_name.Contains("FTDIBUS\\VID_0403+PID_D046+"))
                     {
-                        comport_device_info.m_device_name = Defines.eHardwareDeviceType.BRAVILIX_SNIFFER.ToString();
+                        comport_device_info.m_device_name = Defines.eHardwareDeviceType.PROBIT_SNIFFER.ToString();
                         baudrate = 921600;
                         check = true;
                     }
                     else
                     {
-                        comport_device_info.m_device_name = Defines.eHardwareDeviceType.BRAVILIX_UNKNOWN.ToString();
+                        comport_device_info.m_device_name = Defines.eHardwareDeviceType.PROBIT_UNKNOWN.ToString();
 
                         if (filter == true) 
                             check = false;
@@ -384,39 +385,39 @@ namespace GalvoDex.COMPort
                     bool check = false;
                     int baudrate = DEFAULT_BAUDRATE;
 
-                    if (device_manager_name.Contains(cBravilixConnectionInfo.GetHardwareName(Defines.eHardwareDeviceType.BRAVILIX_LAB2)))
+                    if (device_manager_name.Contains(cProbitConnectionInfo.GetHardwareName(Defines.eHardwareDeviceType.PROBIT_LAB2)))
                     {
-                        comport_device_info.m_device_name = Defines.eHardwareDeviceType.BRAVILIX_LAB2.ToString();
+                        comport_device_info.m_device_name = Defines.eHardwareDeviceType.PROBIT_LAB2.ToString();
                         baudrate = 921600;
                         check = true;
                     }
-                    else if (device_manager_name.Contains(cBravilixConnectionInfo.GetHardwareName(Defines.eHardwareDeviceType.QUAVARIA)))
+                    else if (device_manager_name.Contains(cProbitConnectionInfo.GetHardwareName(Defines.eHardwareDeviceType.QUAVARIA)))
                     {
                         comport_device_info.m_device_name = Defines.eHardwareDeviceType.QUAVARIA.ToString();
                         baudrate = DEFAULT_BAUDRATE;
                         check = true;
                     }
-                    else if (device_manager_name.Contains(cBravilixConnectionInfo.GetHardwareName(Defines.eHardwareDeviceType.CALVILOR)))
+                    else if (device_manager_name.Contains(cProbitConnectionInfo.GetHardwareName(Defines.eHardwareDeviceType.CALVILOR)))
                     {
                         comport_device_info.m_device_name = Defines.eHardwareDeviceType.CALVILOR.ToString();
                         baudrate = 921600;
                         check = true;
                     }
-                    else if (device_manager_name.Contains(cBravilixConnectionInfo.GetHardwareName(Defines.eHardwareDeviceType.BRAVILIX_DIAGNOSTIC)))
+                    else if (device_manager_name.Contains(cProbitConnectionInfo.GetHardwareName(Defines.eHardwareDeviceType.PROBIT_DIAGNOSTIC)))
                     {
-                        comport_device_info.m_device_name = Defines.eHardwareDeviceType.BRAVILIX_DIAGNOSTIC.ToString();
+                        comport_device_info.m_device_name = Defines.eHardwareDeviceType.PROBIT_DIAGNOSTIC.ToString();
                         baudrate = 921600;
                         check = true;
                     }
-                    else if (device_manager_name.Contains(cBravilixConnectionInfo.GetHardwareName(Defines.eHardwareDeviceType.BRAVILIX_SNIFFER)))
+                    else if (device_manager_name.Contains(cProbitConnectionInfo.GetHardwareName(Defines.eHardwareDeviceType.PROBIT_SNIFFER)))
                     {
-                        comport_device_info.m_device_name = Defines.eHardwareDeviceType.BRAVILIX_SNIFFER.ToString();
+                        comport_device_info.m_device_name = Defines.eHardwareDeviceType.PROBIT_SNIFFER.ToString();
                         baudrate = 921600;
                         check = true;
                     }
                     else
                     {
-                        comport_device_info.m_device_name = Defines.eHardwareDeviceType.BRAVILIX_UNKNOWN.ToString();
+                        comport_device_info.m_device_name = Defines.eHardwareDeviceType.PROBIT_UNKNOWN.ToString();
 
                         if (filter == true) 
                             check = false;

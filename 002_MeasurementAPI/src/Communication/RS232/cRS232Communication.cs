@@ -141,7 +141,7 @@ namespace MeasurementAPI.RS232
             {
                 bool enough_data = false;
                 bool checksum_error = false;
-                cRS232Frame frame = cRS232Frame.FromBytes(data, false, out enough_data, out checksum_error);
+                cRS232Frame frame = cRS232Frame.FromBytes(data, false, ref enough_data, ref checksum_error);
 
                 if (checksum_error == true)
                     m_checksum_error_counter++;
@@ -190,7 +190,7 @@ namespace MeasurementAPI.RS232
             bool enough_data = false;
             bool checksum_error = false;
 
-            cRS232Frame message = cRS232Frame.FromBytes(data, true, out enough_data, out checksum_error);
+            cRS232Frame message = cRS232Frame.FromBytes(data, true, ref enough_data, ref checksum_error);
 
 
             if (message != null)

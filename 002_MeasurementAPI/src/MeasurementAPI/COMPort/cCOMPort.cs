@@ -312,6 +312,7 @@ namespace MeasurementAPI.COMPort
 
                     sc.WriteBufferSize = DEFAULT_WRITE_BUFFER_SIZE;
                     sc.ReadBufferSize = DEFAULT_READ_BUFFER_SIZE;
+                    sc.ReadTimeout = CHECKING_DURATION; // Mono: ReadExisting() waits for data forever without it
 
                     try
                     {
@@ -419,6 +420,7 @@ namespace MeasurementAPI.COMPort
 
                     sc.WriteBufferSize = DEFAULT_WRITE_BUFFER_SIZE;
                     sc.ReadBufferSize = DEFAULT_READ_BUFFER_SIZE;
+                    sc.ReadTimeout = CHECKING_DURATION; // Mono: ReadExisting() waits for data forever without it
 
                     try
                     {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading;
 using SupportLibrary.AsyncCall;
 using SupportLibrary.Delegates;
-using SupportLibrary.SystemHelp;
 
 namespace MeasurementAPI.StreamTransceiver
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using SupportLibrary.Enum;
 using GalvoDex.Global;
+using Defines = GalvoDex.Global.Defines;
 
 namespace GalvoDex
 {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using SupportLibrary.AsyncCall;
-using SupportLibrary.Exceptions;
-using SupportLibrary.SystemHelp;
 
 namespace MeasurementAPI.Global.Defines
 {

@@ -1,5 +1,5 @@
 using System.IO.Ports;
-using MeasurementAPI.Global;
+using Defines = MeasurementAPI.Global.Defines;
 
 namespace MeasurementAPI
 {
@@ -20,6 +20,9 @@ namespace MeasurementAPI
 			"Extech SDL400",
 			"Tektronix TDS2014",
 			"Korad KA3005P",
+			"RS232",
+			"BGLIB",
+			"TMCL",
 		};
 
 		private static readonly string[] m_probit_device_names = new string[]

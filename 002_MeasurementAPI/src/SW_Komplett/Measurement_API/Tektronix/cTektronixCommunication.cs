@@ -6,7 +6,7 @@ using System.IO.Ports;
 using MeasurementAPI.StreamTransceiver;
 
 using SupportLibrary.List;
-using MeasurementAPI.Global;
+using Defines = MeasurementAPI.Global.Defines;
 
 namespace MeasurementAPI.Tektronix
 {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using MeasurementAPI.Global;
+using Defines = MeasurementAPI.Global.Defines;
 
 namespace MeasurementAPI.Tektronix
 {
@@ -117,7 +117,7 @@ namespace MeasurementAPI.Tektronix
 
                         String coupling_string = "DC";
 
-                        if (coupling == Defines.eScopeVerticalCoupling.CC)
+                        if (coupling == Defines.eScopeVerticalCoupling.AC)
                             coupling_string = "AC";
                         else if (coupling == Defines.eScopeVerticalCoupling.GROUND)
                             coupling_string = "GND";
@@ -190,7 +190,7 @@ namespace MeasurementAPI.Tektronix
                         String slope_string = "RISE";
                         String coupling_string = "DC";
 
-                        if (type == Defines.eScopeTriggerType.EDGE_FALLING)
+                        if (type == Defines.eScopeTriggerType.FALLING_EDGE)
                             slope_string = "FALL";
                         else if (type == Defines.eScopeTriggerType.FALLING_AND_RISING_EDGE)
                             slope_string = "BOTH";
@@ -231,7 +231,7 @@ namespace MeasurementAPI.Tektronix
                         String stopafter_string = "RUNSTOP";
                         String state_string = "RUN";
 
-                        if (mode == Defines.eAcquisitionMode.SEQUENCE)
+                        if (mode == Defines.eAcquisitionMode.SINGLE_SEQUENCE)
                         {
                             stopafter_string = "SEQUENCE";
                             state_string = "RUN";
@@ -302,7 +302,7 @@ namespace MeasurementAPI.Tektronix
                         String channel_string = "CH" + channel;
                         String width_string = width.ToString();
 
-                        String get_command = ":HEADER ON;:DATA:SOURCE " + channel_string + ";:DATA:WIDTH " + width_string + ";:DATA:START 1;:DATA:STOP 1000000;:DATA?;:CURVE?\r\n";
+                        String get_command = ":HEADER ON;:DATA:ENCDG ASCII;:DATA:SOURCE " + channel_string + ";:DATA:WIDTH " + width_string + ";:DATA:START 1;:DATA:STOP 1000000;:DATA?;:CURVE?\r\n";
 
                         bytes = encoding.GetBytes(get_command);
 
@@ -310,6 +310,14 @@ namespace MeasurementAPI.Tektronix
                             break;
 
                         foreach (Byte b in bytes)
+                            list.Add(b);
+
+                        break;
+                    }
+
+                case eTektronixCommand.PRINT:
+                    {
+                        foreach (Byte b in encoding.GetBytes(":HARDCOPY START\r\n"))
                             list.Add(b);
 
                         break;

@@ -4,19 +4,12 @@ using System.Linq;
 using System.Management;
 using System.Security.Cryptography;
 
-using ProbitConstants.Device.Parameter.Constant;
-
-using ProbitAPI.Protocol;
 using GalvoDex.Global;
 using GalvoDex.Global.Defines;
 using SupportLibrary.List;
-using SupportLibrary.Math;
 using SupportLibrary.Numbers;
 using SupportLibrary.Enum;
-using SupportLibrary.Bytes;
-using ProbitConstants.Device.Parameter;
 using ProbitConstants.Probit.Defines;
-using SupportLibrary.File;
 
 namespace GalvoDex.Communication
 {

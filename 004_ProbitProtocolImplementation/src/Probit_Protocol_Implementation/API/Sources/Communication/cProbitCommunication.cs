@@ -227,7 +227,7 @@ namespace GalvoDex.Communication
                     bool checksum_error = false;
 
                     // Datenbytes konvertieren
-                    cProbitFrame result_frame = cProbitFrame.FromBytes(data, false, ref sync_dropped, ref checksum_error);
+                    cProbitFrame result_frame = cProbitFrame.FromBytes(data, false, out sync_dropped, out checksum_error);
 
                     // Fehlerzähler inkrementieren wenn Checksum-Error
                     if (checksum_error) m_checksum_error_counter++;
@@ -295,7 +295,7 @@ namespace GalvoDex.Communication
                 bool checksum_error = false;
 
                 // Frame prüfen und bei Erfülllung konvertieren
-                cProbitFrame frame = cProbitFrame.FromBytes(data, true, ref sync_detected, ref checksum_error);
+                cProbitFrame frame = cProbitFrame.FromBytes(data, true, out sync_detected, out checksum_error);
 
                 // Frame Checken
                 if (frame != null)
