@@ -337,6 +337,7 @@ namespace GalvoDex.COMPort
                         comport_checker.RtsEnable = DEFAULT_RTS_ENABLE;
                         comport_checker.WriteBufferSize = DEFAULT_WRITE_BUFFER_SIZE;
                         comport_checker.ReadBufferSize = DEFAULT_READ_BUFFER_SIZE;
+                        comport_checker.ReadTimeout = CHECKING_DURATION; // Mono: ReadExisting() waits for data forever without it
 
                         try
                         {
@@ -450,6 +451,7 @@ namespace GalvoDex.COMPort
                         comport_checker.RtsEnable = DEFAULT_RTS_ENABLE;
                         comport_checker.WriteBufferSize = DEFAULT_WRITE_BUFFER_SIZE;
                         comport_checker.ReadBufferSize = DEFAULT_READ_BUFFER_SIZE;
+                        comport_checker.ReadTimeout = CHECKING_DURATION; // Mono: ReadExisting() waits for data forever without it
 
                         try
                         {

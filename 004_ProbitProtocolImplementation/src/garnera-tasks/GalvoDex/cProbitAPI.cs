@@ -724,6 +724,8 @@ namespace GalvoDex
                         extended_command.AddRange(command.m_data);
 
                         command.m_data = extended_command;
+                        command.m_acknowledges += m_num_block_elements;
+                        command.m_acknowledges_left += m_num_block_elements;
 
                         m_num_block_elements = 0;
                         m_block_command.Clear();
