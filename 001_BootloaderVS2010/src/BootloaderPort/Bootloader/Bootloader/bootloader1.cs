@@ -1,6 +1,3 @@
-using ProbitAPI2.Communication;
-using ProbitAPI2.DataTypes;
-using ProbitAPI2.Utilities;
 using System.IO.Ports;
 using System.Windows.Forms;
 using System.Security;

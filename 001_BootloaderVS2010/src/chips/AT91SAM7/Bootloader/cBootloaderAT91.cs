@@ -207,7 +207,7 @@ namespace Bootloader.QuavaRia
 
     private void ConnectionLostCallback(GalvoDex.Global.Defines.eProbitAnswerResult result, List<object> parameters)
     {
-      if (result == GalvoDex.Global.Defines.eProbitAnswerResult.TimeOut)
+      if (result == GalvoDex.Global.Defines.eProbitAnswerResult.STREAM_LOST)
       {
         if (m_timeout_exception_valid)
         {
@@ -216,8 +216,7 @@ namespace Bootloader.QuavaRia
           m_download_state = IDLE;
         }
       }
-      else if (result != GalvoDex.Global.Defines.eProbitAnswerResult.ExceptionInWorkerThread &&
-               result != GalvoDex.Global.Defines.eProbitAnswerResult.Success)
+      else if (result == GalvoDex.Global.Defines.eProbitAnswerResult.CONNECTION_LOST)
       {
         m_download_result = -1;
         m_download_active = false;
@@ -547,7 +546,7 @@ namespace Bootloader.QuavaRia
             {
               try
               {
-                read_file_ptr = new System.IO.FileStream(m_filenames[m], System.IO.FileMode.Open);
+                read_file_ptr = new System.IO.FileStream(m_filenames[m], System.IO.FileMode.Open, System.IO.FileAccess.Read);
                 file_found = (read_file_ptr != null);
               }
               catch

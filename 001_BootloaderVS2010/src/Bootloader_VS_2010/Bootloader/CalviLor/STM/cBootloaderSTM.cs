@@ -549,7 +549,7 @@ namespace Bootloader.CalviLor
 
 		private void ConnectionLostCallback(eProbitAnswerResult result, List<object> parameters)
 		{
-			if (result == eProbitAnswerResult.ConnectedToDeviceTimeout)
+			if (result == eProbitAnswerResult.STREAM_LOST)
 			{
 				if (m_timeout_exception_valid == true)
 				{
@@ -557,7 +557,7 @@ namespace Bootloader.CalviLor
 					m_download_active = false;
 				}
 			}
-			else if (result != eProbitAnswerResult.ChangedToDirectMode && result != eProbitAnswerResult.ChangedToProbitFrameMode)
+			else if (result == eProbitAnswerResult.CONNECTION_LOST)
 			{
 				m_download_result = -1;
 				m_download_active = false;
@@ -1131,7 +1131,7 @@ namespace Bootloader.CalviLor
 				{
 					try
 					{
-						stream = new FileStream(filename, FileMode.Open);
+						stream = new FileStream(filename, FileMode.Open, FileAccess.Read);
 						has_stream = stream != null;
 					}
 					catch
@@ -1189,6 +1189,10 @@ namespace Bootloader.CalviLor
 				{
 					return false;
 				}
+			}
+			else
+			{
+				return false;
 			}
 			return true;
 		}
