@@ -14,8 +14,8 @@ namespace ProbitBench
         /// <summary>The device kinds, by the name given on the command line.</summary>
         public static readonly Dictionary<string, Func<aSerialDevice>> s_kinds = new Dictionary<string, Func<aSerialDevice>>
         {
-            { "QuavaRia", () => new cProbitDevice(Defines.eHardwareDeviceType.QUAVARIA) },
             { "QuavaRia2", () => new cProbitDevice(Defines.eHardwareDeviceType.PROBIT_LAB2) },
+            { "QuavaRia", () => new cProbitDevice(Defines.eHardwareDeviceType.QUAVARIA) },
             { "ProbitDiagnostic", () => new cProbitDevice(Defines.eHardwareDeviceType.PROBIT_DIAGNOSTIC) },
             { "ProbitSniffer", () => new cProbitDevice(Defines.eHardwareDeviceType.PROBIT_SNIFFER) },
             { "Fluke8808A", () => new cFlukeDevice("8808A") },
