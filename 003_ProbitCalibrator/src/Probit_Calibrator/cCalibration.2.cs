@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using GalvoDex;
 using ProbitConstants.Probit.Defines;
-using SupportLibrary.DSP;
 using SupportLibrary.Numbers;
 using MeasurementAPI;
 using cDeviceData = ProbitConstants.Probit.Defines.cDeviceData;

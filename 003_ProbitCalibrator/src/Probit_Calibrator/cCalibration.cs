@@ -1,6 +1,5 @@
 using System.Threading;
 using System.Windows.Forms;
-using ProbitConstants;
 using MeasurementAPI;
 
 namespace Probit_Calibrator

@@ -478,7 +478,7 @@ namespace Probit_Calibrator
         internal void                         GetDeviceDataValue(
             eDeviceDataCategory category     // see enum eDeviceDataCategory
             , ushort id                      // see enum eDeviceDataIDs_xxxx individual lists
-            , ushort? parameter              // optional
+            , ushort? parameter = null       // optional
             )
         {
             if (m_probit_api != null)

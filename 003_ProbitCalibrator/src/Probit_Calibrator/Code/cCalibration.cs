@@ -101,7 +101,7 @@ namespace Probit_Calibrator
 
         private void ProbitAnswerCallback(GalvoDex.Global.Defines.eProbitAnswerResult result, List<Object> parameters)
         {
-            if (result == GalvoDex.Global.Defines.eProbitAnswerResult.ANSWER_RECEIVED)
+            if (result == GalvoDex.Global.Defines.eProbitAnswerResult.OK)
             {
                 int bytes_sent = (int)parameters[0];
                 UInt16 answer_id = (UInt16)((int)parameters[1] & 0xFFFF);
@@ -109,7 +109,7 @@ namespace Probit_Calibrator
                 Boolean received_something = false;
                 if (probit_frame != null)
                 {
-                    if (probit_frame.GetAnswerHeader() == (ushort)ProbitConstants.Probit.Enumerations.eAnswerHeader.SYSTEM_DATA)
+                    if (probit_frame.GetAnswerHeader() == GalvoDex.Communication.cProbitFrame.eProbitAnswerAndUpdate.DEVICE_DATA_VALUE)
                     {
                         List<ProbitConstants.Probit.Defines.cDeviceData> data_list = new List<ProbitConstants.Probit.Defines.cDeviceData>();
                         for (int i = 0; i < probit_frame.m_frame_data.Count; i++)
@@ -125,7 +125,7 @@ namespace Probit_Calibrator
                         m_probit_device_data_pbs.UpdateDeviceValues(data_list);
                         received_something = true;
                     }
-                    if (probit_frame.GetAnswerHeader() == (ushort)ProbitConstants.Probit.Enumerations.eAnswerHeader.PROBIT_INFORMATION)
+                    if (probit_frame.GetAnswerHeader() == GalvoDex.Communication.cProbitFrame.eProbitAnswerAndUpdate.DEVICE_INFORMATION)
                     {
                         List<ProbitConstants.Probit.Defines.cInformationData> data_list = new List<ProbitConstants.Probit.Defines.cInformationData>();
                         for (int i = 0; i < probit_frame.m_frame_data.Count; i++)
@@ -152,7 +152,7 @@ namespace Probit_Calibrator
 
         private void ProbitUpdateCallback(GalvoDex.Global.Defines.eProbitAnswerResult result, List<Object> parameters)
         {
-            if (result == GalvoDex.Global.Defines.eProbitAnswerResult.ANSWER_RECEIVED_UPDATE || result == GalvoDex.Global.Defines.eProbitAnswerResult.ANSWER_RECEIVED_SPECIAL)
+            if (result == GalvoDex.Global.Defines.eProbitAnswerResult.UPDATE || result == GalvoDex.Global.Defines.eProbitAnswerResult.BOOT_COMPLETE)
             {
                 int bytes_sent = (int)parameters[0];
                 UInt16 answer_id = (UInt16)((int)parameters[1] & 0xFFFF);
@@ -160,7 +160,7 @@ namespace Probit_Calibrator
                 Boolean received_something = false;
                 if (probit_frame != null)
                 {
-                    if (probit_frame.GetAnswerHeader() == (ushort)ProbitConstants.Probit.Enumerations.eAnswerHeader.PROBIT_RESET)
+                    if (probit_frame.GetAnswerHeader() == GalvoDex.Communication.cProbitFrame.eProbitAnswerAndUpdate.BOOT_COMPLETE)
                     {
                         m_probit_information_data.Reset();
                         m_probit_device_data.Reset();
@@ -169,7 +169,7 @@ namespace Probit_Calibrator
                         m_probit_device_data_pbs.Reset();
                         received_something = true;
                     }
-                    if (probit_frame.GetAnswerHeader() == (ushort)ProbitConstants.Probit.Enumerations.eAnswerHeader.PROBIT_TIMING_DATA)
+                    if (probit_frame.GetAnswerHeader() == GalvoDex.Communication.cProbitFrame.eProbitAnswerAndUpdate.TIMING_DATA)
                     {
                         lock (m_wait_for_timing_data_list)
                         {
@@ -186,7 +186,7 @@ namespace Probit_Calibrator
                             }
                         }
                     }
-                    if (probit_frame.GetAnswerHeader() == (ushort)ProbitConstants.Probit.Enumerations.eAnswerHeader.PROBIT_UPDATE_IO_DATA)
+                    if (probit_frame.GetAnswerHeader() == GalvoDex.Communication.cProbitFrame.eProbitAnswerAndUpdate.IO_EXTENSION_DATA_ACKNOWLEDGE)
                     {
                         for (int i = 0; i < probit_frame.m_frame_data.Count; i++)
                         {
@@ -210,7 +210,7 @@ namespace Probit_Calibrator
 
         private void AmperemeterAnswerCallback(MeasurementAPI.Global.Defines.eMeasurementAnswerResult result, List<Object> parameters)
         {
-            if (result == MeasurementAPI.Global.Defines.eMeasurementAnswerResult.ANSWER_RECEIVED)
+            if (result == MeasurementAPI.Global.Defines.eMeasurementAnswerResult.OK)
             {
                 int bytes_sent = (int)parameters[0];
                 int answer_id = (int)parameters[1];
@@ -226,11 +226,11 @@ namespace Probit_Calibrator
                         meter_frame = null;
                     }
                 }
-                if ((bytes_sent >= 0 && meter_frame != null) && (meter_frame.m_command == MeasurementAPI.Fluke.cFlukeFrame.eFlukeCommand.READ_MEASURE))
+                if ((bytes_sent >= 0 && meter_frame != null) && (meter_frame.m_command == MeasurementAPI.Fluke.cFlukeFrame.eFlukeCommand.ACK_MEASURE))
                 {
                     int? output_digits = null;
                     String output_unit = null;
-                    double? measurement = meter_frame.GetValue(out output_digits, out output_unit);
+                    double? measurement = meter_frame.GetValue(ref output_digits, ref output_unit);
                     m_current_measure_answer = measurement;
                     m_wait_for_current_measure_answer.Set();
                 }
@@ -239,7 +239,7 @@ namespace Probit_Calibrator
 
         private void VoltmeterAnswerCallback(MeasurementAPI.Global.Defines.eMeasurementAnswerResult result, List<Object> parameters)
         {
-            if (result == MeasurementAPI.Global.Defines.eMeasurementAnswerResult.ANSWER_RECEIVED)
+            if (result == MeasurementAPI.Global.Defines.eMeasurementAnswerResult.OK)
             {
                 int bytes_sent = (int)parameters[0];
                 int answer_id = (int)parameters[1];
@@ -255,11 +255,11 @@ namespace Probit_Calibrator
                         meter_frame = null;
                     }
                 }
-                if ((bytes_sent >= 0 && meter_frame != null) && (meter_frame.m_command == MeasurementAPI.Fluke.cFlukeFrame.eFlukeCommand.READ_MEASURE))
+                if ((bytes_sent >= 0 && meter_frame != null) && (meter_frame.m_command == MeasurementAPI.Fluke.cFlukeFrame.eFlukeCommand.ACK_MEASURE))
                 {
                     int? output_digits = null;
                     String output_unit = null;
-                    double? measurement = meter_frame.GetValue(out output_digits, out output_unit);
+                    double? measurement = meter_frame.GetValue(ref output_digits, ref output_unit);
                     m_voltage_measure_answer = measurement;
                     m_wait_for_voltage_measure_answer.Set();
                 }
@@ -269,7 +269,7 @@ namespace Probit_Calibrator
 
         private void LightMeterAnswerCallback(MeasurementAPI.Global.Defines.eMeasurementAnswerResult result, List<Object> parameters)
         {
-            if (result == MeasurementAPI.Global.Defines.eMeasurementAnswerResult.ANSWER_RECEIVED)
+            if (result == MeasurementAPI.Global.Defines.eMeasurementAnswerResult.OK)
             {
                 int bytes_sent = (int)parameters[0];
                 int answer_id = (int)parameters[1];
@@ -287,11 +287,11 @@ namespace Probit_Calibrator
                 }
                 if (bytes_sent >= 0)
                 {
-                    if (meter_frame != null && meter_frame.m_command == MeasurementAPI.Extech.cExtechFrame.eExtechCommand.MEASURE)
+                    if (meter_frame != null && meter_frame.m_command == MeasurementAPI.Extech.cExtechFrame.eExtechCommand.ACK_MEASURE)
                     {
                         int? output_digits = null;
                         String output_unit = null;
-                        double? measurement = meter_frame.GetValue(out output_digits, out output_unit);
+                        double? measurement = meter_frame.GetValue(ref output_digits, ref output_unit);
                         m_light_measure_answer = measurement;
                         m_wait_for_light_measure_answer.Set();
 
@@ -307,7 +307,7 @@ namespace Probit_Calibrator
 
         private void ScopeAnswerCallback(MeasurementAPI.Global.Defines.eMeasurementAnswerResult result, List<Object> parameters)
         {
-            if (result == MeasurementAPI.Global.Defines.eMeasurementAnswerResult.ANSWER_RECEIVED)
+            if (result == MeasurementAPI.Global.Defines.eMeasurementAnswerResult.OK)
             {
                 int bytes_sent = (int)parameters[0];
                 int answer_id = (int)parameters[1];
@@ -323,12 +323,12 @@ namespace Probit_Calibrator
                         meter_frame = null;
                     }
                 }
-                if ((bytes_sent >= 0 && meter_frame != null) && (meter_frame.m_command == MeasurementAPI.Tektronix.cTektronixFrame.eTektronixCommand.GET_MEASUREMENT))
+                if ((bytes_sent >= 0 && meter_frame != null) && (meter_frame.m_command == MeasurementAPI.Tektronix.cTektronixFrame.eTektronixCommand.ACK_MEASURE_VALUE))
                 {
                     int? output_digits = null;
                     String output_unit = null;
                     String output_unit_prefix = null;
-                    double? measurement = meter_frame.GetValue(out output_digits, out output_unit, out output_unit_prefix);
+                    double? measurement = meter_frame.GetValue(ref output_digits, ref output_unit, ref output_unit_prefix);
                     m_scope_measure_answer = measurement;
                     m_wait_for_scope_measure_answer.Set();
                 }
@@ -337,7 +337,7 @@ namespace Probit_Calibrator
 
         private void PowerSupplyAnswerCallback(MeasurementAPI.Global.Defines.eMeasurementAnswerResult result, List<Object> parameters)
         {
-            if (result == MeasurementAPI.Global.Defines.eMeasurementAnswerResult.ANSWER_RECEIVED)
+            if (result == MeasurementAPI.Global.Defines.eMeasurementAnswerResult.OK)
             {
                 int bytes_sent = (int)parameters[0];
                 int answer_id = (int)parameters[1];
@@ -347,7 +347,7 @@ namespace Probit_Calibrator
 
         private void RS232AnswerCallback(MeasurementAPI.Global.Defines.eMeasurementAnswerResult result, List<Object> parameters)
         {
-            if (result == MeasurementAPI.Global.Defines.eMeasurementAnswerResult.ANSWER_RECEIVED)
+            if (result == MeasurementAPI.Global.Defines.eMeasurementAnswerResult.OK)
             {
                 int bytes_sent = (int)parameters[0];
                 int answer_id = (int)parameters[1];
@@ -363,7 +363,7 @@ namespace Probit_Calibrator
                         rs232_frame = null;
                     }
                 }
-                if (rs232_frame != null && rs232_frame.m_command == MeasurementAPI.RS232.cRS232Frame.eRS232Command.READ)
+                if (rs232_frame != null && rs232_frame.m_command == MeasurementAPI.RS232.cRS232Frame.eRS232Command.DATA)
                 {
                     List<byte> data = rs232_frame.GetData();
                     if (data != null)
@@ -393,7 +393,7 @@ namespace Probit_Calibrator
                 {
                     return false;
                 }
-                if (m_probit_api.IsConnectedWith() == GalvoDex.Global.Defines.eHardwareDeviceType.PROBIT_DEVICE_PBL)
+                if (m_probit_api.IsConnectedWith() == GalvoDex.Global.Defines.eHardwareDeviceType.QUAVARIA)
                 {
                     return true;
                 }
@@ -408,7 +408,7 @@ namespace Probit_Calibrator
                 {
                     return false;
                 }
-                if (m_probit_api.IsConnectedWith() == GalvoDex.Global.Defines.eHardwareDeviceType.PROBIT_DEVICE_PBL2)
+                if (m_probit_api.IsConnectedWith() == GalvoDex.Global.Defines.eHardwareDeviceType.PROBIT_LAB2)
                 {
                     return true;
                 }
@@ -423,7 +423,7 @@ namespace Probit_Calibrator
                 {
                     return false;
                 }
-                if (m_probit_api.IsConnectedWith() == GalvoDex.Global.Defines.eHardwareDeviceType.PROBIT_DEVICE_PBD)
+                if (m_probit_api.IsConnectedWith() == GalvoDex.Global.Defines.eHardwareDeviceType.PROBIT_DIAGNOSTIC)
                 {
                     return true;
                 }
@@ -438,7 +438,7 @@ namespace Probit_Calibrator
                 {
                     return false;
                 }
-                if (m_probit_api.IsConnectedWith() == GalvoDex.Global.Defines.eHardwareDeviceType.PROBIT_DEVICE_PBS)
+                if (m_probit_api.IsConnectedWith() == GalvoDex.Global.Defines.eHardwareDeviceType.PROBIT_SNIFFER)
                 {
                     return true;
                 }
@@ -506,11 +506,16 @@ namespace Probit_Calibrator
             }
         }
         
+        private static Boolean IsFluke(MeasurementAPI.cMeasurementAPI api)
+        {
+            return (api.IsConnectedWith() == MeasurementAPI.Global.Defines.eHardwareDeviceType.FLUKE_8808A || api.IsConnectedWith() == MeasurementAPI.Global.Defines.eHardwareDeviceType.FLUKE_8846A);
+        }
+
         public Boolean AutomatedCurrentMeasure
         {
             get
             {
-                return (m_current_api != null && m_current_api.IsConnectedWith() == MeasurementAPI.Global.Defines.eHardwareDeviceType.MEASURE_DEVICE_FLUKE && m_automated_current_measure);
+                return (m_current_api != null && IsFluke(m_current_api) && m_automated_current_measure);
             }
             set
             {
@@ -522,7 +527,7 @@ namespace Probit_Calibrator
         {
             get
             {
-                if (m_voltage_api != null && (m_voltage_api.IsConnectedWith() == MeasurementAPI.Global.Defines.eHardwareDeviceType.MEASURE_DEVICE_CEM || m_voltage_api.IsConnectedWith() == MeasurementAPI.Global.Defines.eHardwareDeviceType.MEASURE_DEVICE_FLUKE))
+                if (m_voltage_api != null && IsFluke(m_voltage_api))
                 {
                     return m_automated_voltage_measure;
                 }
@@ -538,7 +543,7 @@ namespace Probit_Calibrator
         {
             get
             {
-                return (m_light_api != null && m_light_api.IsConnectedWith() == MeasurementAPI.Global.Defines.eHardwareDeviceType.MEASURE_DEVICE_EXTECH && m_automated_light_measure);
+                return (m_light_api != null && m_light_api.IsConnectedWith() == MeasurementAPI.Global.Defines.eHardwareDeviceType.EXTECH_SDL400 && m_automated_light_measure);
             }
             set
             {
@@ -550,7 +555,7 @@ namespace Probit_Calibrator
         {
             get
             {
-                return (m_scope_api != null && m_scope_api.IsConnectedWith() == MeasurementAPI.Global.Defines.eHardwareDeviceType.MEASURE_DEVICE_TEKTRONIX && m_automated_scope_measure);
+                return (m_scope_api != null && m_scope_api.IsConnectedWith() == MeasurementAPI.Global.Defines.eHardwareDeviceType.TEKTRONIX_TDS2014 && m_automated_scope_measure);
             }
             set
             {
@@ -562,7 +567,7 @@ namespace Probit_Calibrator
         {
             get
             {
-                return (m_power_supply_api != null && m_power_supply_api.IsConnectedWith() == MeasurementAPI.Global.Defines.eHardwareDeviceType.MEASURE_DEVICE_RUNCO && m_automated_power_supply_setup);
+                return (m_power_supply_api != null && m_power_supply_api.IsConnectedWith() == MeasurementAPI.Global.Defines.eHardwareDeviceType.KORAD_KA3005P && m_automated_power_supply_setup);
             }
             set
             {
@@ -657,7 +662,7 @@ namespace Probit_Calibrator
                 if (ShowQuestion("Do you want to setup the ampere meter?"))
                 {
                     m_current_api.ReadConfiguredCurrent(0);
-                    m_current_api.ConfigureMeasureMode(MeasurementAPI.Global.Defines.eMultimeterMode.CURRENT_DC, 0);
+                    m_current_api.ConfigureMeasureMode(MeasurementAPI.Global.Defines.eMultimeterMode.ADC, 0);
                     m_current_api.ConfigureRange(MeasurementAPI.Global.Defines.eMultimeterRange.FIXED, 0, 2);
                     m_current_api.ConfigureRate(MeasurementAPI.Global.Defines.eMultimeterRate.SLOW, 0);
                     Thread.Sleep(DEFAULT_SETUP_WAIT_TIME);
@@ -676,8 +681,8 @@ namespace Probit_Calibrator
             ShowInstruction(pre_instruction);
             if (AutomatedVoltageMeasure)
             {
-                m_voltage_api.ConfigureMeasureMode(MeasurementAPI.Global.Defines.eMultimeterMode.VOLTAGE_DC, 0);
-                m_voltage_api.ConfigureRange(MeasurementAPI.Global.Defines.eMultimeterRange.AUTORANGE, 0, null);
+                m_voltage_api.ConfigureMeasureMode(MeasurementAPI.Global.Defines.eMultimeterMode.VDC, 0);
+                m_voltage_api.ConfigureRange(MeasurementAPI.Global.Defines.eMultimeterRange.AUTO, 0, null);
                 m_voltage_api.ConfigureRate(MeasurementAPI.Global.Defines.eMultimeterRate.SLOW, 0);
                 Thread.Sleep(DEFAULT_SETUP_WAIT_TIME);
             }
@@ -693,8 +698,8 @@ namespace Probit_Calibrator
             ShowInstruction(pre_instruction);
             if (AutomatedVoltageMeasure)
             {
-                m_voltage_api.ConfigureMeasureMode(MeasurementAPI.Global.Defines.eMultimeterMode.VOLTAGE_AC, 0);
-                m_voltage_api.ConfigureRange(MeasurementAPI.Global.Defines.eMultimeterRange.AUTORANGE, 0, null);
+                m_voltage_api.ConfigureMeasureMode(MeasurementAPI.Global.Defines.eMultimeterMode.VAC, 0);
+                m_voltage_api.ConfigureRange(MeasurementAPI.Global.Defines.eMultimeterRange.AUTO, 0, null);
                 m_voltage_api.ConfigureRate(MeasurementAPI.Global.Defines.eMultimeterRate.SLOW, 0);
                 Thread.Sleep(DEFAULT_SETUP_WAIT_TIME);
             }
@@ -710,8 +715,8 @@ namespace Probit_Calibrator
              ShowInstruction(pre_instruction);
             if (AutomatedVoltageMeasure)
             {
-                m_voltage_api.ConfigureMeasureMode(MeasurementAPI.Global.Defines.eMultimeterMode.RESISTANCE, 0);
-                m_voltage_api.ConfigureRange(MeasurementAPI.Global.Defines.eMultimeterRange.AUTORANGE, 0, null);
+                m_voltage_api.ConfigureMeasureMode(MeasurementAPI.Global.Defines.eMultimeterMode.IMPEDANCE, 0);
+                m_voltage_api.ConfigureRange(MeasurementAPI.Global.Defines.eMultimeterRange.AUTO, 0, null);
                 m_voltage_api.ConfigureRate(MeasurementAPI.Global.Defines.eMultimeterRate.SLOW, 0);
                 Thread.Sleep(DEFAULT_SETUP_WAIT_TIME);
             }
@@ -728,7 +733,7 @@ namespace Probit_Calibrator
             if (AutomatedLightMeasure)
             {
                 m_light_api.ConfigureMeasureMode(MeasurementAPI.Global.Defines.eMultimeterMode.LIGHT, 0);
-                m_light_api.ConfigureRange(MeasurementAPI.Global.Defines.eMultimeterRange.AUTORANGE, 0, null);
+                m_light_api.ConfigureRange(MeasurementAPI.Global.Defines.eMultimeterRange.AUTO, 0, null);
                 Thread.Sleep(DEFAULT_SETUP_WAIT_TIME);
             }
             else

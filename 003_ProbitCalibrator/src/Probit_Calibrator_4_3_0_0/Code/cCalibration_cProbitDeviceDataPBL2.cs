@@ -667,7 +667,7 @@ namespace Probit_Calibrator
                 m_probit_api.SetDeviceDataValue(cDeviceData.CreateFromList(category, id, parameter, cList<object>.CreateList(values)));
             }
         }
-        internal void GetDeviceDataValue(cDeviceDataEnums.eDeviceDataCategory category, ushort id, ushort? parameter)
+        internal void GetDeviceDataValue(cDeviceDataEnums.eDeviceDataCategory category, ushort id, ushort? parameter = null)
         {
             if (m_probit_api != null)
             {

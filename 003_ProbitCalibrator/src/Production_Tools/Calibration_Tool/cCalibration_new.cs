@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using MeasurementAPI;
-using MeasurementAPI.Global;
-using ProbitAPI2;
-using ProbitConstants;
-using SupportLibrary;
+using Defines = MeasurementAPI.Global.Defines;
+using Probit = ProbitConstants.Probit;
 
 namespace Probit_Calibrator
 {
@@ -241,7 +239,7 @@ namespace Probit_Calibrator
                         type_string = "fall time";
                         unit_type_string = "s";
                         break;
-                    case Defines.eScopeMeasureType.MEAN_VOLTAGE:
+                    case Defines.eScopeMeasureType.MEAN:
                         type_string = "mean voltage";
                         unit_type_string = "V";
                         break;

@@ -199,7 +199,7 @@ namespace Probit_Calibrator
             }
         }
 
-        internal void GetDeviceDataValue( cDeviceDataEnums.eDeviceDataCategory category, ushort id, ushort? parameter )
+        internal void GetDeviceDataValue( cDeviceDataEnums.eDeviceDataCategory category, ushort id, ushort? parameter = null )
         {
             if( m_probit_api != null )
             {

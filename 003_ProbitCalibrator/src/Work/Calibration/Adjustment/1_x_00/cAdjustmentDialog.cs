@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using System.Threading;
-using ProbitAPI2;
 using SupportLibrary.Delegates;
 using SupportLibrary.Numbers;
 
@@ -462,7 +461,7 @@ namespace Probit_Calibrator.Dialogs
             string MeasuredValueTxt = "";
             string UnitTxt = "V";
             if (adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS ||
-                adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS ||
+                adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_AS ||
                 adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ)
             {
                 UnitTxt = "mA";
@@ -513,7 +512,7 @@ namespace Probit_Calibrator.Dialogs
                 if (current_measured_value != null)
                 {
                     if (adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS ||
-                        adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS ||
+                        adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_AS ||
                         adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ)
                     {
                         current_measured_value = current_measured_value * 1000;
@@ -661,13 +660,13 @@ namespace Probit_Calibrator.Dialogs
             string v_UnitTxt = "V";
             string c_UnitTxt = "V";
             if (v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS ||
-                v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS ||
+                v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_AS ||
                 v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ)
             {
                 v_UnitTxt = "mA";
             }
             if (c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS ||
-                c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS ||
+                c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_AS ||
                 c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ)
             {
                 c_UnitTxt = "mA";
@@ -680,7 +679,7 @@ namespace Probit_Calibrator.Dialogs
 
             // check if short circut is needed for CURRENT_ADJ_DS or CURRENT_ADJ_DS adjustment
             if ((v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS) ||
-                (v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS) ||
+                (v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_AS) ||
                 (v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ))
                 m_short_circuit_callback(new object[1] { true });
                    
@@ -727,7 +726,7 @@ namespace Probit_Calibrator.Dialogs
                 if (current_v_measured_value != null)
                 {
                     if (v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS ||
-                        v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS ||
+                        v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_AS ||
                         v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ)
                     {
                         current_v_measured_value = current_v_measured_value * 1000;
@@ -821,13 +820,13 @@ namespace Probit_Calibrator.Dialogs
 
             // set short circuit off for CURRENT_ADJ_DS or CURRENT_ADJ_DS
             if ((v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS) ||
-                (v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS) ||
+                (v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_AS) ||
                 (v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ))
                 m_short_circuit_callback(new object[1] { false });
 
             // check if short circut is needed for CURRENT_ADJ_DS or CURRENT_ADJ_DS adjustment
             if ((c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS) ||
-                (c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS) ||
+                (c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_AS) ||
                 (c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ))
                 m_short_circuit_callback(new object[1] { true });
 
@@ -874,7 +873,7 @@ namespace Probit_Calibrator.Dialogs
                 if (current_c_measured_value != null)
                 {
                     if (c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS ||
-                        c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS ||
+                        c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_AS ||
                         c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ)
                     {
                         current_c_measured_value = current_c_measured_value * 1000;
@@ -968,7 +967,7 @@ namespace Probit_Calibrator.Dialogs
 
             // set short circuit off for CURRENT_ADJ_DS or CURRENT_ADJ_DS
             if ((c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS) ||
-                (c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS) ||
+                (c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_AS) ||
                 (c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ))
                 m_short_circuit_callback(new object[1] { false });
 
@@ -1015,7 +1014,7 @@ namespace Probit_Calibrator.Dialogs
 
                     // check if short circut is needed for CURRENT_ADJ_DS or CURRENT_ADJ adjustment
                     if ((v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS) ||
-                        (v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS) ||
+                        (v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_AS) ||
                         (v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ))
                         m_short_circuit_callback(new object[1] { true });
 
@@ -1034,7 +1033,7 @@ namespace Probit_Calibrator.Dialogs
 
                     // set short circuit off for CURRENT_ADJ_DS or CURRENT_ADJ
                     if ((v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS) ||
-                        (v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS) ||
+                        (v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_AS) ||
                         (v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ))
                         m_short_circuit_callback(new object[1] { false });
 
@@ -1044,7 +1043,7 @@ namespace Probit_Calibrator.Dialogs
                     if (current_v_measured_value != null)
                     {
                         if (v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS ||
-                            v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS ||
+                            v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_AS ||
                             v_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ)
                         {
                             current_v_measured_value = current_v_measured_value * 1000;
@@ -1162,7 +1161,7 @@ namespace Probit_Calibrator.Dialogs
 
                     // check if short circut is needed for CURRENT_ADJ_DS or CURRENT_ADJ adjustment
                     if ((c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS) ||
-                        (c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS) ||
+                        (c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_AS) ||
                         (c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ))
                         m_short_circuit_callback(new object[1] { true });
 
@@ -1181,7 +1180,7 @@ namespace Probit_Calibrator.Dialogs
 
                     // set short circuit off for CURRENT_ADJ_DS or CURRENT_ADJ
                     if ((c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS) ||
-                        (c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS) ||
+                        (c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_AS) ||
                         (c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ))
                         m_short_circuit_callback(new object[1] { false });
 
@@ -1191,7 +1190,7 @@ namespace Probit_Calibrator.Dialogs
                     if (current_c_measured_value != null)
                     {
                         if (c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS ||
-                            c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_DS ||
+                            c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ_AS ||
                             c_adjustment_mode == cCalibration.eAdjustingMode.CURRENT_ADJ)
                         {
                             current_c_measured_value = current_c_measured_value * 1000;
