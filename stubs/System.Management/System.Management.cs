@@ -20,7 +20,10 @@ namespace System.Management
         public ManagementObjectCollection Get()
         {
             List<ManagementObject> objects = new List<ManagementObject>();
-            foreach (string pnp_file in Directory.GetFiles(Directory.GetCurrentDirectory(), "COM*.pnp"))
+            string[] pnp_files = Directory.GetFiles(Directory.GetCurrentDirectory(), "COM*.pnp");
+            // in the order of the port numbers
+            Array.Sort(pnp_files, (a, b) => a.Length != b.Length ? a.Length - b.Length : string.CompareOrdinal(a, b));
+            foreach (string pnp_file in pnp_files)
             {
                 string port_name = Path.GetFileNameWithoutExtension(pnp_file);
                 string[] lines = File.ReadAllLines(pnp_file);
