@@ -206,6 +206,7 @@ namespace Probit_Calibrator
                 return false;
             }
             CURRENT_FRAME_ID = 0xCAFB;
+            m_probit_api.SetFrameID(CURRENT_FRAME_ID);
             if (CurrentConnectedIsPBL)
             {
                 SetupWait(false);

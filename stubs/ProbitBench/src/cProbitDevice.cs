@@ -1,7 +1,8 @@
 // Stand-in for a Probit device (QuavaRia, QuavaRia2, ProbitDiagnostic, ProbitSniffer) behind its FTDI serial
 // port. It speaks the Probit protocol with GalvoDex's own frame and data-type classes: one reply per command
 // (an ACK or the data answer), its packet index counting up on every frame it sends, and answers computed
-// from what it was sent.
+// from what it was sent. Its analog side is a set of fixed linear models (see Simulate): what the bench's
+// instruments measure (cBench) and what its own inputs read follow from the device data written to it.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -152,7 +153,12 @@ namespace ProbitBench
                 }
                 case Command.SET_DEVICE_DATA_VALUE:
                     foreach (cDeviceData data in values)
+                    {
                         m_device_data[Key(data.m_data_type)] = data;
+                        if (data.m_data_type.m_category == cDeviceDataEnums.eDeviceDataCategory.CALIBRATION)
+                            m_last_calibration[data.m_data_type.m_id] = data.m_data_type.m_parameters;
+                    }
+                    Simulate();
                     break;
                 case Command.GET_DEVICE_DATA_VALUE:
                 {
@@ -162,13 +168,16 @@ namespace ProbitBench
                         Type[] value_types = cDeviceDataEnums.GetValueTypes(type.m_category, type.m_id);
                         if (value_types == null) return false;
                         cDeviceData data;
-                        answer.Add(new cDeviceData(type, m_device_data.TryGetValue(Key(type), out data) ? data.m_values : Zero(value_types)));
+                        // the inputs read now; calibration values not written yet are the ones the device ships with
+                        answer.Add(new cDeviceData(type, Measure(type) ?? (m_device_data.TryGetValue(Key(type), out data) ? data.m_values
+                            : type.m_category == CAL && value_types[0] == u32 ? new List<aProbitDataType> { new cULong(Nominal(type.m_id, type.m_parameters)) } : Zero(value_types))));
                     }
                     SendFrame(Answer.DEVICE_DATA_VALUE, frame_id, answer.ToArray());
                     return true;
                 }
                 case Command.SET_CALIBRATION_OUTPUT_MODE:
                     m_calibration_output_mode = ((cBool)values[0]).m_value;
+                    Simulate();
                     break;
                 case Command.SETUP_IO_EXTENSION_DATA:
                     m_io_extension_mode = ((cUChar)values[0]).m_value;
@@ -216,8 +225,23 @@ namespace ProbitBench
                         if ((((cGearsAddressMask)values[0]).m_value >> (int)(key >> 16) & 1) != 0)
                             m_gear_data.Remove(key);
                     break;
+                case Command.BUILD_SESSION_BUFFER_BIT_FRAME:
+                    // the transmitter drives the frame onto the bus: what the scope sees
+                    foreach (aProbitDataType value in values)
+                        if (value is cBitFrameData)
+                        {
+                            cBitFrameData frame = (cBitFrameData)value;
+                            cBench.s_signal_high = Number(RW, (int)cDeviceDataEnums.eDeviceDataID_ReadWrite.DATA_TRANSMITTER_HIGH_LEVEL, 0, 16);
+                            cBench.s_signal_low = Number(RW, (int)cDeviceDataEnums.eDeviceDataID_ReadWrite.DATA_TRANSMITTER_LOW_LEVEL, 0, 0);
+                            cBench.s_signal_frequency = 1e6 / (frame.m_halfbit_duration_1 + frame.m_halfbit_duration_2);
+                            cBench.s_signal_duty = (double)frame.m_halfbit_duration_1 / (frame.m_halfbit_duration_1 + frame.m_halfbit_duration_2);
+                            cBench.s_signal_edge = frame.m_slope_1 * 1e-6;
+                        }
+                    break;
                 case Command.RESET_DEVICE:
                 case Command.REBOOT_DEVICE:
+                    m_calibration_output_mode = false;
+                    m_last_calibration.Clear();
                     SendFrame(Answer.ACKNOWLEDGE, frame_id);
                     int boot_duration = command == Command.REBOOT_DEVICE ? REBOOT_DURATION_MS : 0;
                     ThreadPool.QueueUserWorkItem(state => { Thread.Sleep(boot_duration); SendFrame(Answer.BOOT_COMPLETE, 0); });
@@ -262,6 +286,12 @@ namespace ProbitBench
                 else
                     received.Add(last = new cTimingData(timing.m_duration, timing.m_high));
             }
+            // a threshold below the middle of the transmitted levels sees the high phases longer (1 us per threshold count)
+            double middle = (Number(RW, (int)cDeviceDataEnums.eDeviceDataID_ReadWrite.DATA_TRANSMITTER_HIGH_LEVEL, 0, 16)
+                + Number(RW, (int)cDeviceDataEnums.eDeviceDataID_ReadWrite.DATA_TRANSMITTER_LOW_LEVEL, 0, 0)) / 2;
+            int shift = (int)Math.Round((middle - Threshold()) / THRESHOLD_VOLTS);
+            foreach (aProbitDataType item in received.GetRange(1, received.Count - 1))
+                ((cTimingData)item).m_duration = (ushort)Math.Max(0, Math.Min(ushort.MaxValue, ((cTimingData)item).m_duration + (((cTimingData)item).m_high ? shift : -shift)));
             return received;
         }
 
@@ -289,6 +319,157 @@ namespace ProbitBench
                 SendFrame(Answer.IO_EXTENSION_DATA_ACKNOWLEDGE, frame_id, answer.ToArray());
             });
         }
+
+        #region the analog side: fixed linear models
+        /// <summary>Output stages: volts per DAC count and the volts at count 0 (BPS and transmitter), amperes per count of the
+        /// current limit; the receiver threshold in volts per count; the ADC and scope inputs in volts per count.</summary>
+        public const double DAC_VOLTS = 0.0305, DAC_ZERO = -7.5, DAC_AMPERES = 0.00035, THRESHOLD_VOLTS = 0.025, ADC_VOLTS = 0.01, SCOPE_VOLTS = 0.1;
+        /// <summary>The short-circuit module on digital switch 0 and the reference load on the bus (ohms).</summary>
+        public const double SHORT_OHMS = 1, LOAD_OHMS = 8000;
+        /// <summary>The grid of the PBL2 BPS calibration: bus voltages (V) and current limits (mA).</summary>
+        public static readonly double[] BPS_VOLTAGES = { 0, 0.5, 3, 4.5, 6.5, 8, 9.5, 12, 14, 16, 18, 20, 22.5, 23 }, BPS_CURRENTS = { 8, 25, 50, 100, 150, 200, 250, 300 };
+        /// <summary>This device's own errors against the nominal models: what its calibration has to take out.</summary>
+        public double m_voltage_error = 0.2, m_current_error = 0.002, m_threshold_error = 0.025;
+        /// <summary>The analog inputs 1 and 2 (V).</summary>
+        public readonly double[] m_analog_in = new double[2];
+        /// <summary>Per calibration id, the parameter of the value written last: in calibration output mode the stages output it.</summary>
+        private readonly Dictionary<ushort, ushort> m_last_calibration = new Dictionary<ushort, ushort>();
+
+        private const cDeviceDataEnums.eDeviceDataCategory RW = cDeviceDataEnums.eDeviceDataCategory.READ_WRITE,
+            WO = cDeviceDataEnums.eDeviceDataCategory.WRITE_ONLY, CAL = cDeviceDataEnums.eDeviceDataCategory.CALIBRATION;
+        private const int BPS_VOLTAGE = (int)cDeviceDataEnums.eDeviceDataID_Calibration.DATA_BPS_VOLTAGE,
+            BPS_CURRENT = (int)cDeviceDataEnums.eDeviceDataID_Calibration.DATA_BPS_CURRENT,
+            RECEIVER_THRESHOLD = (int)cDeviceDataEnums.eDeviceDataID_Calibration.DATA_RECEIVER_THRESHOLD_VOLTAGE,
+            TRANSMITTER_VOLTAGE = (int)cDeviceDataEnums.eDeviceDataID_Calibration.DATA_TRANSMITTER_VOLTAGE;
+
+        /// <summary>The value written last (the first of its values), or the default.</summary>
+        private double Number(cDeviceDataEnums.eDeviceDataCategory category, int id, int parameter, double default_value)
+        {
+            cDeviceData data;
+            if (!m_device_data.TryGetValue(((long)category << 32) | ((long)id << 16) | (ushort)parameter, out data)) return default_value;
+            aProbitDataType value = data.m_values[0];
+            if (value is cBool) return ((cBool)value).m_value ? 1 : 0;
+            if (value is cUChar) return ((cUChar)value).m_value;
+            if (value is cUShort) return ((cUShort)value).m_value;
+            if (value is cULong) return ((cULong)value).m_value;
+            if (value is cVoltage) return ((cVoltage)value).Voltage;
+            if (value is cTVoltage) return ((cTVoltage)value).Voltage;
+            return value is cCurrent ? ((cCurrent)value).Current : default_value;
+        }
+
+        /// <summary>The calibration value the device ships with: the nominal models' count for the cell.</summary>
+        private uint Nominal(int id, int parameter)
+        {
+            int low = parameter & 0xFF;
+            bool pbl2 = m_hardware_type != Defines.eHardwareDeviceType.QUAVARIA;
+            switch (id)
+            {
+                case BPS_VOLTAGE:
+                    return (uint)Math.Round(((pbl2 ? BPS_VOLTAGES[Math.Min(low, 13)] : low / 2.0 - 6.5) - DAC_ZERO) / DAC_VOLTS);
+                case TRANSMITTER_VOLTAGE:
+                    return (uint)Math.Round((low / 2.0 - 6.5 - DAC_ZERO) / DAC_VOLTS);
+                case BPS_CURRENT:
+                    return (uint)Math.Round((pbl2 ? BPS_CURRENTS[Math.Min(low, 7)] : (low == 0 ? 100 : 250)) / 1000 / DAC_AMPERES);
+                case RECEIVER_THRESHOLD:
+                    return (uint)Math.Round(8 / THRESHOLD_VOLTS);
+            }
+            return 0;
+        }
+
+        private double Calibration(int id, int parameter)
+        {
+            return Number(CAL, id, parameter, Nominal(id, parameter));
+        }
+
+        /// <summary>The DAC count of a stage: in calibration output mode the value written last, otherwise the
+        /// calibration table at the settings (BPS: interpolated over the level at the nearest current limit).</summary>
+        private double Dac(int id)
+        {
+            ushort parameter;
+            if (m_calibration_output_mode && m_last_calibration.TryGetValue((ushort)id, out parameter))
+                return Calibration(id, parameter);
+            double level = Number(RW, (int)cDeviceDataEnums.eDeviceDataID_ReadWrite.DATA_BPS_VOLTAGE_LEVEL, 0, 16);
+            double limit = Number(RW, (int)cDeviceDataEnums.eDeviceDataID_ReadWrite.DATA_BPS_CURRENT_LIMIT, 0, 230);
+            if (id == TRANSMITTER_VOLTAGE)
+                level = Number(WO, (int)cDeviceDataEnums.eDeviceDataID_WriteOnly.DATA_CURRENT_TRANSMITTER_VOLTAGE_LEVEL, 0, 16);
+            if (m_hardware_type == Defines.eHardwareDeviceType.QUAVARIA || id == TRANSMITTER_VOLTAGE)
+                return (level - DAC_ZERO) / DAC_VOLTS;
+            int c = Nearest(BPS_CURRENTS, limit), v = Nearest(BPS_VOLTAGES, level);
+            if (id == BPS_CURRENT)
+                return Calibration(id, c | (Math.Max(v, 2) << 8));
+            int v0 = Math.Min(Math.Max(0, BPS_VOLTAGES[v] > level ? v - 1 : v), 12);
+            double share = (level - BPS_VOLTAGES[v0]) / (BPS_VOLTAGES[v0 + 1] - BPS_VOLTAGES[v0]);
+            return Calibration(id, v0 | (c << 8)) * (1 - share) + Calibration(id, (v0 + 1) | (c << 8)) * share;
+        }
+
+        private static int Nearest(double[] grid, double x)
+        {
+            int nearest = 0;
+            for (int i = 1; i < grid.Length; i++)
+                if (Math.Abs(grid[i] - x) < Math.Abs(grid[nearest] - x)) nearest = i;
+            return nearest;
+        }
+
+        /// <summary>The receiver threshold (V): the calibration value written last in calibration output mode, else the level set.</summary>
+        private double Threshold()
+        {
+            ushort parameter;
+            if (m_calibration_output_mode && m_last_calibration.TryGetValue(RECEIVER_THRESHOLD, out parameter))
+                return THRESHOLD_VOLTS * Calibration(RECEIVER_THRESHOLD, parameter) + m_threshold_error;
+            return Number(RW, (int)cDeviceDataEnums.eDeviceDataID_ReadWrite.DATA_RECEIVER_THRESHOLD_LEVEL, 0, 8);
+        }
+
+        /// <summary>The DUT bus from the stage selects, the DAC counts and the short circuit of digital switch 0.</summary>
+        private void Simulate()
+        {
+            double voltage = 0, limit = double.MaxValue;
+            if (Number(RW, (int)cDeviceDataEnums.eDeviceDataID_ReadWrite.DATA_BPS_STAGE_SELECT, 0, 0) != 0)
+            {
+                voltage = DAC_ZERO + DAC_VOLTS * Dac(BPS_VOLTAGE) + m_voltage_error;
+                limit = DAC_AMPERES * Dac(BPS_CURRENT) + m_current_error;
+            }
+            else if (Number(RW, (int)cDeviceDataEnums.eDeviceDataID_ReadWrite.DATA_TRANSMITTER_STAGE_SELECT, 0, 1) != 0)
+                voltage = DAC_ZERO + DAC_VOLTS * Dac(TRANSMITTER_VOLTAGE) + m_voltage_error;
+            if (Number(RW, (int)cDeviceDataEnums.eDeviceDataID_ReadWrite.DATA_DIGITAL_SWITCH, 0, 0) != 0)
+            {
+                cBench.s_bus_current = Math.Min(limit, Math.Abs(voltage) / SHORT_OHMS);
+                cBench.s_bus_voltage = cBench.s_bus_current * SHORT_OHMS;
+            }
+            else
+            {
+                cBench.s_bus_voltage = voltage;
+                cBench.s_bus_current = voltage / LOAD_OHMS;
+            }
+        }
+
+        /// <summary>What the device's own inputs read now (READ_ONLY data); null for other data.</summary>
+        private List<aProbitDataType> Measure(cDeviceDataType type)
+        {
+            if (type.m_category != cDeviceDataEnums.eDeviceDataCategory.READ_ONLY) return null;
+            int index = type.m_parameters & 0xFF;
+            switch ((cDeviceDataEnums.eDeviceDataID_ReadOnly)type.m_id)
+            {
+                case cDeviceDataEnums.eDeviceDataID_ReadOnly.DATA_DIGITAL_IN:
+                    // the digital outputs are looped back to the inputs on the bench
+                    return new List<aProbitDataType> { new cBool(true), new cBool(Number(RW, (int)cDeviceDataEnums.eDeviceDataID_ReadWrite.DATA_DIGITAL_OUT, index, 0) != 0) };
+                case cDeviceDataEnums.eDeviceDataID_ReadOnly.DATA_ANALOG_IN:
+                    double volts = index < m_analog_in.Length ? m_analog_in[index] : cBench.s_bus_voltage;
+                    return new List<aProbitDataType> { new cBool(true), new cUShort((ushort)Math.Max(0, Math.Min(ushort.MaxValue, Math.Round(volts / ADC_VOLTS)))) };
+                case cDeviceDataEnums.eDeviceDataID_ReadOnly.DATA_SCOPE:
+                    return new List<aProbitDataType> { new cUChar((byte)Math.Max(0, Math.Min(255, Math.Round(cBench.s_bus_voltage / SCOPE_VOLTS)))) };
+                case cDeviceDataEnums.eDeviceDataID_ReadOnly.DATA_CURRENT_RECEIVER_LEVEL:
+                    return new List<aProbitDataType> { new cBool(cBench.s_bus_voltage > Threshold()) };
+                case cDeviceDataEnums.eDeviceDataID_ReadOnly.DATA_CURRENT_MEASURE_PORT_USED:
+                    return new List<aProbitDataType> { new cBool(Number(WO, (int)cDeviceDataEnums.eDeviceDataID_WriteOnly.DATA_CURRENT_MEASURE_PORT_FORCE_BRIDGE, 0, 0) != 0) };
+                case cDeviceDataEnums.eDeviceDataID_ReadOnly.DATA_CURRENT_MAINS_POWER:
+                    return new List<aProbitDataType> { new cBool(true), new cBool(Number(RW, (int)cDeviceDataEnums.eDeviceDataID_ReadWrite.DATA_SUPPLY_ON_DUT, 0, 0) != 0) };
+                case cDeviceDataEnums.eDeviceDataID_ReadOnly.DATA_CURRENT_TEMPERATURE:
+                    // 25 degrees plus 20 degrees per watt on the bus
+                    return new List<aProbitDataType> { new cTemperature(25 + 20 * Math.Abs(cBench.s_bus_voltage * cBench.s_bus_current)) };
+            }
+            return null;
+        }
+        #endregion
 
         /// <summary>Sends one frame to the program, with the next packet index.</summary>
         protected void SendFrame(Answer header, ushort frame_id, params aProbitDataType[] values)
