@@ -71,6 +71,18 @@ namespace Probit_Calibrator
 
         private void RefreshControls()
         {
+            RefreshState();
+            string device_data = "";
+            if (m_calibration.CurrentConnectedIsPBL2) device_data = m_calibration.m_probit_device_data_pbl2.ToString();
+            if (m_calibration.CurrentConnectedIsPBD) device_data = m_calibration.m_probit_device_data_pbd.ToString();
+            if (m_calibration.CurrentConnectedIsPBS) device_data = m_calibration.m_probit_device_data_pbs.ToString();
+            SetText(m_information_box, m_calibration.m_probit_information_data.ToString() + "\r\n" + device_data);
+            SetText(m_output_box, m_output);
+        }
+
+        // What changes without a GUI-update callback: the running job, the connection and the firmware update.
+        private void RefreshState()
+        {
             bool running = m_calibration.IsThreadRunning;
             foreach (Control button in new Control[] { m_calibration_pbl1_button, m_calibration_pbl2_button, m_user_calibration_pbl2_button, m_measure_field_button, m_field_report_button })
             {
@@ -83,13 +95,6 @@ namespace Probit_Calibrator
             if (m_calibration.CurrentConnectedIsPBD) device_type = "PBD";
             if (m_calibration.CurrentConnectedIsPBS) device_type = "PBS";
             m_device_type_label.Text = device_type;
-
-            string device_data = "";
-            if (m_calibration.CurrentConnectedIsPBL2) device_data = m_calibration.m_probit_device_data_pbl2.ToString();
-            if (m_calibration.CurrentConnectedIsPBD) device_data = m_calibration.m_probit_device_data_pbd.ToString();
-            if (m_calibration.CurrentConnectedIsPBS) device_data = m_calibration.m_probit_device_data_pbs.ToString();
-            SetText(m_information_box, m_calibration.m_probit_information_data.ToString() + "\r\n" + device_data);
-            SetText(m_output_box, m_output);
 
             int step = 0, max_step = 0, cycle = 0, cycles = 0;
             bool update_active = (m_bootloader_stm != null && m_bootloader_stm.IsActive(ref step, ref max_step, ref cycle, ref cycles)) ||
@@ -396,7 +401,7 @@ namespace Probit_Calibrator
 
         private void RefreshTimer_Tick(object sender, EventArgs e)
         {
-            RefreshControls();
+            RefreshState();
         }
 
         private void cMainForm_FormClosed(object sender, FormClosedEventArgs e)
