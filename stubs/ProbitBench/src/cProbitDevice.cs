@@ -243,8 +243,11 @@ namespace ProbitBench
                     m_calibration_output_mode = false;
                     m_last_calibration.Clear();
                     SendFrame(Answer.ACKNOWLEDGE, frame_id);
-                    int boot_duration = command == Command.REBOOT_DEVICE ? REBOOT_DURATION_MS : 0;
-                    ThreadPool.QueueUserWorkItem(state => { Thread.Sleep(boot_duration); SendFrame(Answer.BOOT_COMPLETE, 0); });
+                    // a reset completes before the next command is answered; a reboot takes its time
+                    if (command == Command.RESET_DEVICE)
+                        SendFrame(Answer.BOOT_COMPLETE, 0);
+                    else
+                        ThreadPool.QueueUserWorkItem(state => { Thread.Sleep(REBOOT_DURATION_MS); SendFrame(Answer.BOOT_COMPLETE, 0); });
                     return true;
             }
             // the other commands (triggers, macros, bit frames, frame generator, flush) are taken as they are

@@ -200,6 +200,7 @@ namespace ProbitCalibrator.Tests.Calibrator
             Assert.True(m_probit.m_calibration_output_mode);
             Assert.True(m_calibration.Reboot());
             Assert.False(m_probit.m_calibration_output_mode);
+            Thread.Sleep(3 * cProbitDevice.REBOOT_DURATION_MS); // its BOOT_COMPLETE clears the data read so far
 
             // the live inputs: the digital outputs are looped back, the bus is the transmitter's 16 V
             m_probit.m_analog_in[1] = 2.5;
