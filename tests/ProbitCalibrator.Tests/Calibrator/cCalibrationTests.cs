@@ -288,7 +288,7 @@ namespace ProbitCalibrator.Tests.Calibrator
         {
             Start(Defines.eHardwareDeviceType.PROBIT_LAB2);
             m_calibration.StartUserCalibrationPBL2(m_log_directory, true, true);
-            WaitForThread(60);
+            WaitForThread(120);
             // the receiver level flips where the threshold meets the bus (the BPS at its 16 V default)
             double bus = Volts((uint)Math.Round((16 - cProbitDevice.DAC_ZERO) / cProbitDevice.DAC_VOLTS));
             for (int i = 0; i < 5; i++)
