@@ -13,8 +13,11 @@ namespace ProbitBench
         /// <summary>The resistance (Ω) between the multimeter's leads, read in OHMS.</summary>
         public static double s_resistance = 100;
 
-        /// <summary>The illuminance (lx) on the light meter's sensor.</summary>
+        /// <summary>The illuminance (lx) on the light meter's sensor: the DUT's lamp, lit by the power supply (cKoradDevice).</summary>
         public static double s_light;
+
+        /// <summary>The illuminance (lx) that each watt the power supply delivers gives on the sensor.</summary>
+        public const double LUX_PER_WATT = 100;
 
         /// <summary>The signal on the bus that the scope's probes see: a pulse train between two levels (V), with its
         /// frequency (Hz, also read by the multimeter in FREQ), duty cycle (0..1) and rise/fall time (s).</summary>

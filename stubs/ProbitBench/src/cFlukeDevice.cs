@@ -10,10 +10,11 @@ namespace ProbitBench
 {
     public class cFlukeDevice : aSerialDevice
     {
-        /// <summary>Per mode: the unit it reports and the full scale of range 1, of range n it is ×10^(n-1).</summary>
+        /// <summary>Per mode: the full scale of range 1 (of range n it is ×10^(n-1)) and the number of ranges.
+        /// The current ranges are 40 mA, 400 mA and 4 A: RANGE 2 is the 400 mA range that the calibrator asks for.</summary>
         private static readonly Dictionary<string, double[]> MODES = new Dictionary<string, double[]> {
-            { "VDC", new[] { 0.2, 5 } }, { "VAC", new[] { 0.2, 5 } }, { "ADC", new[] { 2e-4, 6 } },
-            { "AAC", new[] { 2e-4, 6 } }, { "OHMS", new[] { 200.0, 7 } }, { "FREQ", new[] { 1e3, 5 } } };
+            { "VDC", new[] { 0.2, 5 } }, { "VAC", new[] { 0.2, 5 } }, { "ADC", new[] { 0.04, 3 } },
+            { "AAC", new[] { 0.04, 3 } }, { "OHMS", new[] { 200.0, 7 } }, { "FREQ", new[] { 1e3, 5 } } };
 
         private readonly string m_model;
         private readonly StringBuilder m_line = new StringBuilder();

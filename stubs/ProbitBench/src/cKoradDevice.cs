@@ -1,7 +1,7 @@
 // Stand-in for the Korad KA3005P power supply on its USB serial port. Commands have no terminators: they are told
 // apart by their prefix, a number ends at the next command or when the line goes idle. Only queries are answered,
 // with exactly 5 characters. The output feeds the DUT (cBench.s_supply_load): constant voltage, or constant current
-// once the load would draw more than the current limit.
+// once the load would draw more than the current limit. The DUT's lamp lights with the power delivered (cBench.s_light).
 using System;
 using System.Globalization;
 using System.Text;
@@ -62,23 +62,34 @@ namespace ProbitBench
                     {
                         if (command[0] == 'V') m_voltage = Math.Min(30, value); else m_current = Math.Min(5, value);
                     }
+                    if (!command.EndsWith("?"))
+                    {
+                        double[] output = Output();
+                        cBench.s_light = cBench.LUX_PER_WATT * output[0] * output[1];
+                    }
                 }
             }
+        }
+
+        /// <summary>The voltage and the current on the output.</summary>
+        private double[] Output()
+        {
+            // at the set voltage the load draws V/R; above the current limit the supply holds the current instead
+            double load_current = m_output ? m_voltage / cBench.s_supply_load : 0;
+            double current = Math.Min(load_current, m_current);
+            return new[] { current < load_current ? current * cBench.s_supply_load : (m_output ? m_voltage : 0), current };
         }
 
         /// <summary>The 5-character answer to a query.</summary>
         private string Read(string query)
         {
-            // at the set voltage the load draws V/R; above the current limit the supply holds the current instead
-            double load_current = m_output ? m_voltage / cBench.s_supply_load : 0;
-            double current = Math.Min(load_current, m_current), voltage = current < load_current ? current * cBench.s_supply_load : (m_output ? m_voltage : 0);
             switch (query)
             {
                 case "VSET1?": return m_voltage.ToString("00.00", CultureInfo.InvariantCulture);
                 case "ISET1?": return m_current.ToString("0.000", CultureInfo.InvariantCulture);
-                case "VOUT1?": return voltage.ToString("00.00", CultureInfo.InvariantCulture);
+                case "VOUT1?": return Output()[0].ToString("00.00", CultureInfo.InvariantCulture);
             }
-            return current.ToString("0.000", CultureInfo.InvariantCulture);
+            return Output()[1].ToString("0.000", CultureInfo.InvariantCulture);
         }
     }
 }

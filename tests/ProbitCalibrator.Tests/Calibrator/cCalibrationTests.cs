@@ -105,7 +105,7 @@ namespace ProbitCalibrator.Tests.Calibrator
             m_calibration.MeasurementLongRelaxationTimeCurrent = m_calibration.MeasurementRelaxationTimeCurrent = 5;
         }
 
-        // Every 50 ms: answers the message boxes (Yes to questions, OK otherwise; sets the ammeter's range when told to),
+        // Every 50 ms: answers the message boxes (Yes to questions, OK otherwise),
         // types 1 into input boxes and on a manual adjustment dialog presses +1, then OK.
         private void Watch()
         {
@@ -124,8 +124,6 @@ namespace ProbitCalibrator.Tests.Calibrator
                         string text = (string)text_field.GetValue(form);
                         Button[] buttons = (Button[])form.GetType().GetField("buttons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
                         string answer = text.StartsWith("Do you want") ? "Yes" : "OK";
-                        if (text.Contains("range is set to 400mA"))
-                            ((cFlukeDevice)m_bench.m_devices[0]).m_range = 5; // 2 A, the range that holds 400 mA
                         Press(form, text, buttons.First(button => button != null && button.Text == answer));
                     }
                     else if (form is cAdjustmentDialog && form.Controls.Find("OKBtn", true)[0].Visible)
@@ -246,8 +244,9 @@ namespace ProbitCalibrator.Tests.Calibrator
             Start(Defines.eHardwareDeviceType.PROBIT_LAB2);
             m_probit.m_analog_in[0] = 2.5;
             m_probit.m_analog_in[1] = 7.5;
-            cBench.s_light = 500;
+            cBench.s_supply_load = 100; // the supply's 24 V light the DUT's lamp with 5.76 W
             cBench.s_resistance = 100;
+            m_calibration.AutomatedPowerSupplySetup = true;
             m_calibration.StartCalibrationPBL2(m_log_directory, true, true, true, true, true, true, true, true, false);
             WaitForThread(400);
             string log = Log();
@@ -278,7 +277,7 @@ namespace ProbitCalibrator.Tests.Calibrator
             foreach (string line in new[] { "Factory calibration", "HW type = QuavaRia2", "Calibration set before:", "\r\n[12,3] 22.5V = " + Value(BPS_VOLTAGE, 12 | (3 << 8)) + ", 100mA = " + Value(BPS_CURRENT, 3 | (12 << 8)),
                 "Calibration set after:\r\nBPS current:\r\n[2,0] = " + Value(BPS_CURRENT, 2 << 8), "Receiver threshold:\r\n[0] = 319", "Scope RISE_TIME = 3E-05", "Scope MEAN = ",
                 "Digital out 0 on: digital in 0 = True, digital in 1 = False", "DUT power connected: mains power = True, DUT power = True",
-                "DUT power disconnected: mains power = True, DUT power = False", "Measure port used (bridge forced) = True", "Light = 500lx", "Resistance = 100Ohm" })
+                "DUT power disconnected: mains power = True, DUT power = False", "Measure port used (bridge forced) = True", "Light = 576lx", "Resistance = 100Ohm" })
                 Assert.True(log.Contains(line), line + " not in " + log);
             Assert.False(m_probit.m_calibration_output_mode);
         }
