@@ -249,14 +249,15 @@ namespace ProbitCalibrator.Tests.MeasurementAPITests
             Answer(() => m_api.StartScan(1));
             HashSet<string> expected = new HashSet<string>(m_bench.m_devices.Values.Concat(new[] { m_bench.m_dut }).Where(device => !(device is cBGLIBDevice))
                 .Select(device => BitConverter.ToString(cBGLIBDevice.GetAddress(device.m_port_name))));
-            HashSet<string> seen = new HashSet<string>();
-            while (!seen.IsSupersetOf(expected))
+            Dictionary<string, string> seen = new Dictionary<string, string>();
+            while (!expected.IsSubsetOf(seen.Keys))
             {
                 byte[] address = null;
                 string name = null;
                 Assert.NotNull(((cBGLIBFrame)Received()).GetRSSI(ref address, ref name));
-                seen.Add(BitConverter.ToString(address));
+                seen[BitConverter.ToString(address)] = name;
             }
+            Assert.Equal("QuavaRia2", seen[BitConverter.ToString(cBGLIBDevice.GetAddress(m_bench.m_dut.m_port_name))]); // its advertised complete local name
             Assert.Equal(eMeasurementResult.OK, m_api.StopScan());
             while (((cBGLIBFrame)Received()).m_command != cBGLIBFrame.eBGLIBCommand.ACKNOWLEDGE) { }
         }

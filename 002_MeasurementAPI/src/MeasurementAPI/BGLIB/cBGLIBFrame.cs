@@ -310,7 +310,16 @@ namespace MeasurementAPI.BGLIB
           catch { rssi = null; }
           try { bt_address = (byte[])m_parameters[2]; }
           catch { bt_address = null; }
-          try { name = (string)m_parameters[5]; }
+          // advertising data: [length][type][data] structures, the name is the complete (0x09) or shortened (0x08) local name
+          name = null;
+          try
+          {
+            byte[] data = (byte[])m_parameters[5];
+            for (int i=0;i+1<data.Length && data[i]>0;i+=data[i]+1)
+            {
+              if (data[i+1]==0x09 || (data[i+1]==0x08 && name==null)) { name = System.Text.Encoding.UTF8.GetString(data,i+2,data[i]-1); }
+            }
+          }
           catch { name = null; }
         } break;
       }
