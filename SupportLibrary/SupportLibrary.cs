@@ -173,7 +173,8 @@ namespace SupportLibrary.AsyncCall
 
 namespace SupportLibrary.MessageBox
 {
-    // Shown top-most on a thread of its own, so that worker threads without a window can ask.
+    // Shown on the thread of the program's main window while it is open, modal to it; else top-most on a thread of its
+    // own, so that worker threads without a window can ask.
     public static class cMessageBox
     {
         public static DialogResult Show(string text, string caption)
@@ -215,6 +216,9 @@ namespace SupportLibrary.MessageBox
 
         private static DialogResult RunDialog(Func<IWin32Window, DialogResult> dialog)
         {
+            Form main_form = Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null;
+            if (main_form != null && !main_form.Modal)
+                return main_form.InvokeRequired ? (DialogResult)main_form.Invoke(dialog, main_form) : dialog(main_form);
             DialogResult result = DialogResult.None;
             Thread thread = new Thread(() =>
             {

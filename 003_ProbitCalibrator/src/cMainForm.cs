@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using GalvoDex;
@@ -32,6 +33,7 @@ namespace Probit_Calibrator
         private Bootloader.QuavaRia.cBootloaderAT91 m_bootloader_at91;
 
         private string m_output = "";
+        private bool m_update_aborted;
 
         public cMainForm()
         {
@@ -81,10 +83,11 @@ namespace Probit_Calibrator
         }
 
         // What changes without a GUI-update callback: the running job, the connection and the firmware update.
+        // While a calibration thread runs, the job buttons are disabled.
         private void RefreshState()
         {
             bool running = m_calibration.IsThreadRunning;
-            foreach (Control button in new Control[] { m_calibration_pbl1_button, m_calibration_pbl2_button, m_user_calibration_pbl2_button, m_measure_field_button, m_field_report_button })
+            foreach (Control button in m_jobs_panel.Controls.OfType<Button>().Concat(m_live_panel.Controls.OfType<Button>()))
             {
                 button.Enabled = !running;
             }
@@ -297,11 +300,12 @@ namespace Probit_Calibrator
         private void LiveReadBtn_Click(object sender, EventArgs e)
         {
             int index = (int)m_live_read_index_box.Value;
+            int choice = m_live_read_box.SelectedIndex;
             string read = m_live_read_box.Text;
             RunJob(read + " " + index, () =>
             {
                 bool is_new = false;
-                switch (m_live_read_box.SelectedIndex)
+                switch (choice)
                 {
                     case 0: return m_calibration.GetDigitalIn(index, ref is_new, true);
                     case 1: return m_calibration.GetAnalogIn(index, ref is_new, true);
@@ -317,34 +321,61 @@ namespace Probit_Calibrator
         }
 
         // The NVM boxes hold the values of each write, separated by commas, in the order of the method's parameters.
+        // They are parsed here: an entry that does not parse is reported, and nothing is written.
         private void NVMSystemBtn_Click(object sender, EventArgs e)
         {
             string[] v = m_nvm_system_box.Text.Split(',');
-            RunJob("NVM system information", () =>
+            try
             {
-                m_calibration.m_probit_information_data.WriteNVMSystemInfo(ushort.Parse(v[0]), byte.Parse(v[1]), byte.Parse(v[2]), ushort.Parse(v[3]));
-                return "written";
-            });
+                ushort year = ushort.Parse(v[0]), id = ushort.Parse(v[3]);
+                byte month = byte.Parse(v[1]), day = byte.Parse(v[2]);
+                RunJob("NVM system information", () =>
+                {
+                    m_calibration.m_probit_information_data.WriteNVMSystemInfo(year, month, day, id);
+                    return "written";
+                });
+            }
+            catch (Exception exception)
+            {
+                Output("NVM system information: not written, " + exception.Message);
+            }
         }
 
         private void NVMDongleBtn_Click(object sender, EventArgs e)
         {
             string[] v = m_nvm_dongle_box.Text.Split(',');
-            RunJob("NVM dongle information", () =>
+            try
             {
-                m_calibration.m_probit_information_data.WriteNVMDongleInfo(byte.Parse(v[0]), byte.Parse(v[1]), ulong.Parse(v[2]), ulong.Parse(v[3]), ulong.Parse(v[4]), byte.Parse(v[5]), byte.Parse(v[6]), ulong.Parse(v[7]));
-                return "written";
-            });
+                byte hardware_device_type = byte.Parse(v[0]), number_of_ballasts = byte.Parse(v[1]), number_of_app_controllers = byte.Parse(v[5]), number_of_input_devices = byte.Parse(v[6]);
+                ulong supported_device_types = ulong.Parse(v[2]), supported_function_blocks = ulong.Parse(v[3]), supported_gear_features = ulong.Parse(v[4]), supported_instance_types = ulong.Parse(v[7]);
+                RunJob("NVM dongle information", () =>
+                {
+                    m_calibration.m_probit_information_data.WriteNVMDongleInfo(hardware_device_type, number_of_ballasts, supported_device_types, supported_function_blocks, supported_gear_features, number_of_app_controllers, number_of_input_devices, supported_instance_types);
+                    return "written";
+                });
+            }
+            catch (Exception exception)
+            {
+                Output("NVM dongle information: not written, " + exception.Message);
+            }
         }
 
         private void NVMEvaluationBtn_Click(object sender, EventArgs e)
         {
             string[] v = m_nvm_evaluation_box.Text.Split(',');
-            RunJob("NVM evaluation information", () =>
+            try
             {
-                m_calibration.m_probit_information_data.WriteNVMEvaluationInfo(uint.Parse(v[0]), uint.Parse(v[1]));
-                return "written";
-            });
+                uint eval_time = uint.Parse(v[0]), eval_duration = uint.Parse(v[1]);
+                RunJob("NVM evaluation information", () =>
+                {
+                    m_calibration.m_probit_information_data.WriteNVMEvaluationInfo(eval_time, eval_duration);
+                    return "written";
+                });
+            }
+            catch (Exception exception)
+            {
+                Output("NVM evaluation information: not written, " + exception.Message);
+            }
         }
 
         private void FirmwareFileBtn_Click(object sender, EventArgs e)
@@ -362,9 +393,11 @@ namespace Probit_Calibrator
             cProbitConnectionInfo selected = m_probit_list[m_probit_box.SelectedIndex];
             m_probit_api.DisconnectFromProbit();
             m_update_log_box.Text = "";
+            m_update_aborted = false;
 
             List<cProbitConnectionInfo> list = new List<cProbitConnectionInfo>();
             ThreadStart main_thread;
+            Func<int> download_result;
             if (selected.m_device_type == GalvoDex.Global.Defines.eHardwareDeviceType.QUAVARIA)
             {
                 m_bootloader_stm = null;
@@ -373,6 +406,7 @@ namespace Probit_Calibrator
                 m_bootloader_at91.GetProbitList(list);
                 m_bootloader_at91.SetConnectionParameters(list.Find(c => c.m_device_comport_name == selected.m_device_comport_name), "");
                 main_thread = m_bootloader_at91.MainThread;
+                download_result = () => m_bootloader_at91.m_download_result;
             }
             else
             {
@@ -382,8 +416,14 @@ namespace Probit_Calibrator
                 m_bootloader_stm.GetProbitList(list);
                 m_bootloader_stm.SetConnectionParameters(list.Find(c => c.m_device_comport_name == selected.m_device_comport_name), "");
                 main_thread = m_bootloader_stm.MainThread;
+                download_result = () => m_bootloader_stm.m_download_result;
             }
-            Thread thread = new Thread(main_thread);
+            // when the boot loader's thread ends, its result is shown: 1 done, 0 not done (aborted, or the firmware data did not open)
+            Thread thread = new Thread(() =>
+            {
+                main_thread();
+                Output("Firmware update: " + (download_result() == 1 ? "done" : m_update_aborted ? "aborted" : "failed"));
+            });
             thread.IsBackground = true;
             thread.Start();
         }
@@ -395,6 +435,7 @@ namespace Probit_Calibrator
 
         private void UpdateAbortBtn_Click(object sender, EventArgs e)
         {
+            m_update_aborted = true;
             if (m_bootloader_stm != null) m_bootloader_stm.TryAbortDownload();
             if (m_bootloader_at91 != null) m_bootloader_at91.TryAbortDownload();
         }

@@ -77,6 +77,17 @@ namespace Probit_Calibrator.Dialogs
             InitializeComponent();
         }
 
+        // While the main window is open, the dialog runs on the window's thread, modal to it, and the calling thread waits for the answer.
+        public new DialogResult ShowDialog()
+        {
+            Form main_form = Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null;
+            if (main_form != null && !main_form.Modal && main_form.InvokeRequired)
+            {
+                return (DialogResult)main_form.Invoke((Func<DialogResult>)(() => base.ShowDialog(main_form)));
+            }
+            return base.ShowDialog();
+        }
+
         public DialogResult Show(string instruction, string title, int min, int max, int initial, dVoidMethodObjectArray adjust_callback, object[] callbackparameters)
         {
             // set attributes
