@@ -306,8 +306,9 @@ namespace ProbitCalibrator.Tests.Calibrator
         public void FieldMeasurement_MeasuresTheGridAndWritesTheReport()
         {
             Start(Defines.eHardwareDeviceType.PROBIT_LAB2);
-            // the job sleeps each of these plus 1000 ms
-            m_calibration.MeasurementLongRelaxationTimeVoltage = m_calibration.MeasurementRelaxationTimeVoltage = -990;
+            // the job sleeps each of these plus 1000 ms; 50 ms before it reads the bus voltage, so that the bench follows it under load
+            m_calibration.MeasurementRelaxationTimeVoltage = -990;
+            m_calibration.MeasurementLongRelaxationTimeVoltage = -950;
             m_calibration.MeasurementLongRelaxationTimeCurrent = m_calibration.MeasurementRelaxationTimeCurrent = -990;
             m_calibration.StartMeasureField(false, m_log_directory);
             WaitForThread(300);
