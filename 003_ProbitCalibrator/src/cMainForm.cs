@@ -397,7 +397,6 @@ namespace Probit_Calibrator
 
             List<cProbitConnectionInfo> list = new List<cProbitConnectionInfo>();
             ThreadStart main_thread;
-            Func<int> download_result;
             if (selected.m_device_type == GalvoDex.Global.Defines.eHardwareDeviceType.QUAVARIA)
             {
                 m_bootloader_stm = null;
@@ -406,7 +405,6 @@ namespace Probit_Calibrator
                 m_bootloader_at91.GetProbitList(list);
                 m_bootloader_at91.SetConnectionParameters(list.Find(c => c.m_device_comport_name == selected.m_device_comport_name), "");
                 main_thread = m_bootloader_at91.MainThread;
-                download_result = () => m_bootloader_at91.m_download_result;
             }
             else
             {
@@ -416,13 +414,13 @@ namespace Probit_Calibrator
                 m_bootloader_stm.GetProbitList(list);
                 m_bootloader_stm.SetConnectionParameters(list.Find(c => c.m_device_comport_name == selected.m_device_comport_name), "");
                 main_thread = m_bootloader_stm.MainThread;
-                download_result = () => m_bootloader_stm.m_download_result;
             }
             // when the boot loader's thread ends, its result is shown: 1 done, 0 not done (aborted, or the firmware data did not open)
             Thread thread = new Thread(() =>
             {
                 main_thread();
-                Output("Firmware update: " + (download_result() == 1 ? "done" : m_update_aborted ? "aborted" : "failed"));
+                int download_result = m_bootloader_stm != null ? m_bootloader_stm.m_download_result : m_bootloader_at91.m_download_result;
+                Output("Firmware update: " + (download_result == 1 ? "done" : m_update_aborted ? "aborted" : "failed"));
             });
             thread.IsBackground = true;
             thread.Start();
