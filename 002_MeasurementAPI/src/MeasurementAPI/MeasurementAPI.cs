@@ -195,7 +195,7 @@ namespace MeasurementAPI
 				m_special_receive_event = null;
 
 				// timeout thread
-				m_timeout_thread_active = true;
+				m_timeout_thread_active = m_is_initialized; // a failed init leaves no thread that Uninit would not stop
 				m_timeout_thread_state = 0;
 
 				// new
@@ -1333,7 +1333,7 @@ namespace MeasurementAPI
 				return write_ok;
 			}
 
-			return true;
+			return false;
 		}
 
 		private bool SendDataWithRetry(cAPICommand command)

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -104,6 +105,15 @@ namespace ProbitCalibrator.Tests.MeasurementAPITests
             return Tuple.Create(value, unit);
         }
 
+        // What a parser makes of an instrument's dot decimal on a PC whose culture writes a decimal comma.
+        private static T UnderCommaCulture<T>(Func<T> parse)
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { return parse(); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
         [Fact]
         public void ListsEachDiscoverableTypeOnItsPortAndConnectsToIt()
         {
@@ -182,6 +192,14 @@ namespace ProbitCalibrator.Tests.MeasurementAPITests
                 double? value = ((cTektronixFrame)Answer(() => m_api.MeasureValue(measure.Item1, 2))).GetValue(ref channel, ref unit, ref type);
                 Assert.Equal(Tuple.Create((int?)2, (double?)measure.Item2, measure.Item3, measure.Item4), Tuple.Create(channel, value, unit, type));
             }
+            Assert.Equal(2.5e-4, UnderCommaCulture(() =>
+            {
+                bool enough_data = false, checksum_error = false;
+                int? channel = null;
+                string unit = null, type = null;
+                return cTektronixFrame.FromBytes(new List<byte>(Encoding.ASCII.GetBytes(":MEASUREMENT:IMMED:TYPE PWIDTH;UNITS \"s\";SOURCE CH2;VALUE 2.5E-4\n")),
+                    true, ref enough_data, ref checksum_error).GetValue(ref channel, ref unit, ref type);
+            }));
 
             int? source = null, start = null, stop = null, width = null;
             List<int> samples = ((cTektronixFrame)Answer(() => m_api.GetData(2, 1))).GetValue(ref source, ref start, ref stop, ref width);
@@ -211,6 +229,11 @@ namespace ProbitCalibrator.Tests.MeasurementAPITests
                 () => m_api.ReadConfiguredCurrent(1), () => m_api.ReadActualVoltage(1), () => m_api.ReadActualCurrent(1) }.Select(read));
             Assert.Equal(eMeasurementResult.OK, m_api.SetOutput(false, 1));
             Assert.Equal(0, read(() => m_api.ReadActualVoltage(1)));
+            Assert.Equal(12.5, UnderCommaCulture(() =>
+            {
+                bool enough_data, checksum_error;
+                return cKoradFrame.FromBytes(new List<byte>(Encoding.ASCII.GetBytes("12.50")), true, out enough_data, out checksum_error).GetValue(ref channel);
+            }));
         }
 
         // The calibrator's IO-extension check: the Probit sends bytes out of its IO-extension port, they arrive one
@@ -288,6 +311,7 @@ namespace ProbitCalibrator.Tests.MeasurementAPITests
             while (text.Length < expected.Length && received.TryTake(out next, 3000))
                 text += (char)next;
             Assert.Equal(expected, text);
+            Assert.False(new cMeasurementAPI().SendDataDirectMode(new byte[] { 1 })); // not initialized: nothing is sent
         }
     }
 }

@@ -236,7 +236,7 @@ namespace MeasurementAPI.Korad
 
                     try
                     {
-                        value = System.Convert.ToDouble(text);
+                        value = System.Convert.ToDouble(text, System.Globalization.CultureInfo.InvariantCulture);
                         convert = true;
                     }
                     catch

@@ -323,15 +323,15 @@ namespace MeasurementAPI.COMPort
 
                     if (sc.IsOpen)
                     {
-                        sc.Write("*IDN?");
-                        sc.BaseStream.Flush();
-                        Thread.Sleep(100);
-                        sc.Write("\r\n");
-                        sc.BaseStream.Flush();
-                        Thread.Sleep(CHECKING_DURATION);
                         string buffer = "";
                         try
                         {
+                            sc.Write("*IDN?");
+                            sc.BaseStream.Flush();
+                            Thread.Sleep(100);
+                            sc.Write("\r\n");
+                            sc.BaseStream.Flush();
+                            Thread.Sleep(CHECKING_DURATION);
                             buffer = sc.ReadExisting();
 
                             if (buffer.Length >= CHECKING_LENGTH)
@@ -433,15 +433,15 @@ namespace MeasurementAPI.COMPort
 
                     if (sc.IsOpen)
                     {
-                        sc.Write("*IDN?");
-                        sc.BaseStream.Flush();
-                        Thread.Sleep(100);
-                        sc.Write("\r\n");
-                        sc.BaseStream.Flush();
-                        Thread.Sleep(CHECKING_DURATION);
                         string buffer = "";
                         try
                         {
+                            sc.Write("*IDN?");
+                            sc.BaseStream.Flush();
+                            Thread.Sleep(100);
+                            sc.Write("\r\n");
+                            sc.BaseStream.Flush();
+                            Thread.Sleep(CHECKING_DURATION);
                             buffer = sc.ReadExisting();
 
                             if (buffer.Length >= CHECKING_LENGTH)

@@ -482,7 +482,7 @@ namespace MeasurementAPI.Tektronix
                         try
                         {
                             channel = Convert.ToInt32(source_string);
-                            value = Convert.ToDouble(value_string);
+                            value = Convert.ToDouble(value_string, System.Globalization.CultureInfo.InvariantCulture);
                         }
                         catch
                         {
