@@ -349,12 +349,12 @@ namespace GalvoDex.COMPort
 
                         if (comport_checker.IsOpen)
                         {
-                            comport_checker.BaseStream.Flush();
-                            Thread.Sleep(CHECKING_DURATION);
-
                             String read_existing = "";
                             try
                             {
+                                comport_checker.BaseStream.Flush();
+                                Thread.Sleep(CHECKING_DURATION);
+
                                 read_existing = comport_checker.ReadExisting();
                                 if (read_existing.Length >= CHECKING_LENGTH)
                                     comport_device_info.m_device_is_active = true;
@@ -463,12 +463,12 @@ namespace GalvoDex.COMPort
 
                         if (comport_checker.IsOpen)
                         {
-                            comport_checker.BaseStream.Flush();
-                            Thread.Sleep(CHECKING_DURATION);
-
                             String read_existing = "";
                             try
                             {
+                                comport_checker.BaseStream.Flush();
+                                Thread.Sleep(CHECKING_DURATION);
+
                                 read_existing = comport_checker.ReadExisting();
                                 if (read_existing.Length >= CHECKING_LENGTH)
                                     comport_device_info.m_device_is_active = true;

@@ -255,6 +255,7 @@ namespace ProbitCalibrator.Tests.ProbitAPI
                 Assert.Equal(Defines.eProbitAnswerResult.BOOT_COMPLETE, Next("special").Item2);
             }
             Command(1, m_api.FlushCommunicationPipe);
+            new GalvoDex.StreamTransceiver.cStreamTransceiver(null, null, null, null, null).FlushStreams(); // no stream, nothing to flush
         }
 
         [Fact]

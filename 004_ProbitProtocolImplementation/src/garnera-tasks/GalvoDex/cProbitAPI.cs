@@ -156,7 +156,7 @@ namespace GalvoDex
                 m_special_receive_event = null;
 
                 // create the timeout thread
-                m_timeout_thread_active = true;
+                m_timeout_thread_active = m_is_initialized; // a failed init leaves no thread that Uninit would not stop
                 m_timeout_thread_state = 0;
                 m_stream_timeout_thread_state = -1;
 
@@ -678,7 +678,7 @@ namespace GalvoDex
         #region SendRequestMethods
         private bool SendData(List<byte> data, bool mark_timeout)
         {
-            if((data == null) || (m_is_initialized == false)) return true;
+            if((data == null) || (m_is_initialized == false)) return false;
 
             List<byte> data_copy = cList<byte>.CopyList(data);
             bool result = false;

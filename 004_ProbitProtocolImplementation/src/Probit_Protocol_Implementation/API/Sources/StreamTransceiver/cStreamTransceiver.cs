@@ -291,19 +291,25 @@ namespace GalvoDex.StreamTransceiver
         public void FlushStreams()
         {
             // TXStream
-            lock (m_transmit_stream)
+            if (m_transmit_stream != null)
             {
-                // Flushen falls möglich
-                if (m_transmit_stream != null)
-                    m_transmit_stream.Flush();
+                lock (m_transmit_stream)
+                {
+                    // Flushen falls möglich
+                    if (m_transmit_stream != null)
+                        m_transmit_stream.Flush();
+                }
             }
 
             // RXStream
-            lock (m_receive_stream)
+            if (m_receive_stream != null)
             {
-                // Flushen falls möglich
-                if (m_receive_stream != null)
-                    m_receive_stream.Flush();
+                lock (m_receive_stream)
+                {
+                    // Flushen falls möglich
+                    if (m_receive_stream != null)
+                        m_receive_stream.Flush();
+                }
             }
         }
 
