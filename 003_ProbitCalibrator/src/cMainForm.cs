@@ -33,6 +33,7 @@ namespace Probit_Calibrator
         private Bootloader.QuavaRia.cBootloaderAT91 m_bootloader_at91;
 
         private string m_output = "";
+        private readonly object m_output_lock = new object();
         private bool m_update_aborted;
 
         public cMainForm()
@@ -114,7 +115,10 @@ namespace Probit_Calibrator
 
         private void Output(string text)
         {
-            m_output = text + "\r\n" + m_output;
+            lock (m_output_lock)
+            {
+                m_output = text + "\r\n" + m_output;
+            }
             GuiUpdate();
         }
 

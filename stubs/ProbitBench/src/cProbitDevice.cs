@@ -277,10 +277,15 @@ namespace ProbitBench
             return null;
         }
 
-        /// <summary>The session buffer as the device's receiver sees it: levels, adjacent equal levels joined.</summary>
+        /// <summary>The session buffer as the device's receiver sees it: levels, adjacent equal levels joined;
+        /// nothing when its threshold lies outside the transmitted levels.</summary>
         private List<aProbitDataType> ReceiveSession(byte loop)
         {
             List<aProbitDataType> received = new List<aProbitDataType> { new cUChar(loop) };
+            double high = Number(RW, (int)cDeviceDataEnums.eDeviceDataID_ReadWrite.DATA_TRANSMITTER_HIGH_LEVEL, 0, 16),
+                low = Number(RW, (int)cDeviceDataEnums.eDeviceDataID_ReadWrite.DATA_TRANSMITTER_LOW_LEVEL, 0, 0);
+            if (Threshold() <= low || Threshold() >= high)
+                return received;
             cTimingData last = null;
             foreach (cTimingData timing in m_session_buffer)
             {
@@ -290,9 +295,7 @@ namespace ProbitBench
                     received.Add(last = new cTimingData(timing.m_duration, timing.m_high));
             }
             // a threshold below the middle of the transmitted levels sees the high phases longer (1 us per threshold count)
-            double middle = (Number(RW, (int)cDeviceDataEnums.eDeviceDataID_ReadWrite.DATA_TRANSMITTER_HIGH_LEVEL, 0, 16)
-                + Number(RW, (int)cDeviceDataEnums.eDeviceDataID_ReadWrite.DATA_TRANSMITTER_LOW_LEVEL, 0, 0)) / 2;
-            int shift = (int)Math.Round((middle - Threshold()) / THRESHOLD_VOLTS);
+            int shift = (int)Math.Round(((high + low) / 2 - Threshold()) / THRESHOLD_VOLTS);
             foreach (aProbitDataType item in received.GetRange(1, received.Count - 1))
                 ((cTimingData)item).m_duration = (ushort)Math.Max(0, Math.Min(ushort.MaxValue, ((cTimingData)item).m_duration + (((cTimingData)item).m_high ? shift : -shift)));
             return received;

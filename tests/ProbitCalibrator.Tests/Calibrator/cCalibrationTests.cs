@@ -282,6 +282,19 @@ namespace ProbitCalibrator.Tests.Calibrator
             Assert.False(m_probit.m_calibration_output_mode);
         }
 
+        // A threshold above the transmitted 16 V sees no timing record: that select's adjustment ends on its measure errors.
+        [Fact]
+        public void Pbl2FactoryCalibration_ReceiverThatSeesNoRecords_EndsThatSelectAndCalibratesTheOthers()
+        {
+            Start(Defines.eHardwareDeviceType.PROBIT_LAB2);
+            m_probit.m_device_data[((long)CALIBRATION << 32) | ((long)THRESHOLD << 16)] = new cDeviceData(
+                new cDeviceDataType(cDeviceDataEnums.eDeviceDataCategory.CALIBRATION, THRESHOLD, 0), new List<aProbitDataType> { new cUShort(1000) });
+            m_calibration.StartCalibrationPBL2(m_log_directory, true, false, false, false, true, false, false, false, false);
+            WaitForThread(400);
+            for (int i = 1; i < 5; i++)
+                Assert.Equal(319u, Value(THRESHOLD, i));
+        }
+
         [Fact]
         public void Pbl2UserCalibration_RunsOnlyTheStaticReceiverThresholdsAndTheScope()
         {

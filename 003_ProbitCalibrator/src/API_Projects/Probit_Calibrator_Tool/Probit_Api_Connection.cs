@@ -179,20 +179,23 @@ namespace Probit_Calibrator
 
         public void WriteNVMEvaluationInfo(uint eval_time, uint eval_duration)
         {
-            List<aProbitDataType> values = SupportLibrary.List.cList<aProbitDataType>.CreateList(new aProbitDataType[] { new cUChar(2), new cUChar(5), new cULong(eval_time), new cULong(eval_duration) });
-            GalvoDex.Communication.cProbitFrame data = new cProbitFrame(0xdade, cCalibration.CURRENT_FRAME_ID, 0x12, 0, 0, values);
-
-            if (data != null)
+            if (this.m_probit_api != null)
             {
-                data.SetFrameValid(0);
+                List<aProbitDataType> values = SupportLibrary.List.cList<aProbitDataType>.CreateList(new aProbitDataType[] { new cUChar(2), new cUChar(5), new cULong(eval_time), new cULong(eval_duration) });
+                GalvoDex.Communication.cProbitFrame data = new cProbitFrame(0xdade, cCalibration.CURRENT_FRAME_ID, 0x12, 0, 0, values);
 
-                List<byte> byte_list = new List<byte>();
-
-                data.ToBytes(byte_list);
-
-                if (this.m_probit_api.SendDataDirectMode(byte_list))
+                if (data != null)
                 {
-                    Thread.Sleep(0x3e8);
+                    data.SetFrameValid(0);
+
+                    List<byte> byte_list = new List<byte>();
+
+                    data.ToBytes(byte_list);
+
+                    if (this.m_probit_api.SendDataDirectMode(byte_list))
+                    {
+                        Thread.Sleep(0x3e8);
+                    }
                 }
             }
         }

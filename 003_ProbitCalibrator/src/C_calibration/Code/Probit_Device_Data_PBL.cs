@@ -497,12 +497,15 @@ namespace Probit_Calibrator
             , ushort? parameter              // optional
             , object value)
         {
-            m_probit_api.SetFrameID(cCalibration.CURRENT_FRAME_ID);
-            SetDeviceDataValue(
-                eDeviceDataCategory.eDeviceData_Calibration
-                , (ushort)id
-                , parameter
-                , value);
+            if (m_probit_api != null)
+            {
+                m_probit_api.SetFrameID(cCalibration.CURRENT_FRAME_ID);
+                SetDeviceDataValue(
+                    eDeviceDataCategory.eDeviceData_Calibration
+                    , (ushort)id
+                    , parameter
+                    , value);
+            }
         }
         #endregion
 

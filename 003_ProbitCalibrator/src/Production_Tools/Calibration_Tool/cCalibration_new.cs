@@ -335,6 +335,10 @@ namespace Probit_Calibrator
                 m_wait_for_timing_data = false;
             }
 
+            // fewer records than the two ramps: nothing to measure
+            if (m_wait_for_timing_data_list.Count < 6)
+                return false;
+
             // remove end ramp
             m_wait_for_timing_data_list.RemoveRange(m_wait_for_timing_data_list.Count - 3, 3);
             // remove ini ramp
