@@ -32,6 +32,7 @@ namespace Bootloader.QuavaRia
     private int                                             m_page_cnt;
     private int                                             m_current_download_file_index = -1;
     public string                                           m_logdata = "";
+    private object                                          m_logdata_lock = new object();
     private bool                                            m_timeout_exception_valid;
     private string                                          m_log_split;
     private GalvoDex.cProbitConnectionInfo                 m_connection;
@@ -101,7 +102,10 @@ namespace Bootloader.QuavaRia
       if (m_download_active)
       {
         m_try_abort = true;
-        m_logdata += "Try abort.\r\n";
+        lock (m_logdata_lock)
+        {
+          m_logdata += "Try abort.\r\n";
+        }
       }
     }
     
@@ -463,10 +467,13 @@ namespace Bootloader.QuavaRia
           s += c;
         }
       }
-      m_logdata += s;
-      if (newline)
+      lock (m_logdata_lock)
       {
-        m_logdata += "\r\n";
+        m_logdata += s;
+        if (newline)
+        {
+          m_logdata += "\r\n";
+        }
       }
       m_log_split += s;
       if (newline)
@@ -498,7 +505,8 @@ namespace Bootloader.QuavaRia
         {
           stream.Seek(0, System.IO.SeekOrigin.End);
           m_logdata += "\r\n\r\n\r\n";
-          stream.Write(System.Text.Encoding.Default.GetBytes(m_logdata), 0, Convert.ToInt32(m_logdata.Length));
+          byte[] log_bytes = System.Text.Encoding.Default.GetBytes(m_logdata);
+          stream.Write(log_bytes, 0, log_bytes.Length);
         }
         catch
         {
@@ -595,6 +603,7 @@ namespace Bootloader.QuavaRia
               }
               else
               {
+                read_file_ptr.Close();
                 return false;
               }
             }

@@ -42,6 +42,7 @@ namespace Bootloader.CalviLor
 		private cProbitConnectionInfo m_connection;
 		private string m_pw;
 		public string m_logdata = "";
+		private object m_logdata_lock = new object();
 		public dUpdate m_update;
 		private Assembly m_file_embedded_assembly;
 
@@ -102,7 +103,10 @@ namespace Bootloader.CalviLor
 			if (m_download_active)
 			{
 				m_try_abort = true;
-				m_logdata += "Try abort.\r\n";
+				lock (m_logdata_lock)
+				{
+					m_logdata += "Try abort.\r\n";
+				}
 			}
 		}
 
@@ -215,7 +219,10 @@ namespace Bootloader.CalviLor
 						bool retVal = true;
 
 						ClearStream();
-						m_stream_shadow.Clear();
+						lock (m_stream)
+						{
+							m_stream_shadow.Clear();
+						}
 
 						byte command_result = 0;
 						byte version_result = 0;
@@ -1043,27 +1050,30 @@ namespace Bootloader.CalviLor
 				}
 			}
 
-			if (replace_last_line == true)
+			lock (m_logdata_lock)
 			{
-				if (m_logdata.EndsWith("\r\n"))
+				if (replace_last_line == true)
 				{
-					m_logdata = m_logdata.Remove(m_logdata.Length - 2, 2);
+					if (m_logdata.EndsWith("\r\n"))
+					{
+						m_logdata = m_logdata.Remove(m_logdata.Length - 2, 2);
+					}
+					int pos = m_logdata.LastIndexOf("\r\n");
+					if (pos < 0)
+					{
+						m_logdata = "";
+					}
+					else if ((pos + 2) < m_logdata.Length)
+					{
+						m_logdata = m_logdata.Remove(pos + 2, m_logdata.Length - pos - 2);
+					}
 				}
-				int pos = m_logdata.LastIndexOf("\r\n");
-				if (pos < 0)
-				{
-					m_logdata = "";
-				}
-				else if ((pos + 2) < m_logdata.Length)
-				{
-					m_logdata = m_logdata.Remove(pos + 2, m_logdata.Length - pos - 2);
-				}
-			}
 
-			m_logdata += str2;
-			if (newline == true)
-			{
-				m_logdata += "\r\n";
+				m_logdata += str2;
+				if (newline == true)
+				{
+					m_logdata += "\r\n";
+				}
 			}
 			if (m_update != null)
 			{
@@ -1091,7 +1101,8 @@ namespace Bootloader.CalviLor
 					m_logdata += "\r\n";
 					m_logdata += "\r\n";
 					m_logdata += "\r\n";
-					log_file.Write(Encoding.Default.GetBytes(m_logdata), 0, Convert.ToInt32(m_logdata.Length));
+					byte[] log_bytes = Encoding.Default.GetBytes(m_logdata);
+					log_file.Write(log_bytes, 0, log_bytes.Length);
 				}
 				catch { }
 				log_file.Close();
@@ -1182,6 +1193,7 @@ namespace Bootloader.CalviLor
 					}
 					else
 					{
+						stream.Close();
 						return false;
 					}
 				}
