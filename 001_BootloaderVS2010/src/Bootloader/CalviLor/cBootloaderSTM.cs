@@ -607,7 +607,7 @@ namespace Bootloader.CalviLor
 		private bool WaitForAckLong()
 		{
 			bool retVal = false;
-			cTime.eDeltaFormat timeformat = cTime.eDeltaFormat.Milliseconds_Accurat_Scale4;
+			cTime.eDeltaFormat timeformat = cTime.eDeltaFormat.MILLISECONDS;
 			long timeout = 60000;
 			long tstart = cTime.GetNow(timeformat);
 			do
@@ -637,7 +637,7 @@ namespace Bootloader.CalviLor
 		private bool WaitForAck()
 		{
 			bool retVal = false;
-			cTime.eDeltaFormat timeformat = cTime.eDeltaFormat.Milliseconds_Accurat_Scale4;
+			cTime.eDeltaFormat timeformat = cTime.eDeltaFormat.MILLISECONDS;
 			long timeout = 2000;
 			long tstart = cTime.GetNow(timeformat);
 			do
@@ -668,7 +668,7 @@ namespace Bootloader.CalviLor
 		private bool WaitForData(ref List<byte> data)
 		{
 			bool retVal = false;
-			cTime.eDeltaFormat timeformat = cTime.eDeltaFormat.Milliseconds_Accurat_Scale4;
+			cTime.eDeltaFormat timeformat = cTime.eDeltaFormat.MILLISECONDS;
 			long timeout = 2000;
 			long tstart = cTime.GetNow(timeformat);
 			int number_of_bytes = 0;
@@ -698,7 +698,7 @@ namespace Bootloader.CalviLor
 		private bool WaitForData(ref List<byte> data, int number_of_bytes)
 		{
 			bool retVal = false;
-			cTime.eDeltaFormat timeformat = cTime.eDeltaFormat.Milliseconds_Accurat_Scale4;
+			cTime.eDeltaFormat timeformat = cTime.eDeltaFormat.MILLISECONDS;
 			long timeout = 2000;
 			long tstart = cTime.GetNow(timeformat);
 			do
