@@ -227,8 +227,8 @@ namespace Bootloader.CalviLor
 						byte command_result = 0;
 						byte version_result = 0;
 						UInt16 pid = 0;
-						bool erase_not_supported = false;
-						bool extended_erase_not_supported = false;
+						bool erase_supported = false;
+						bool extended_erase_supported = false;
 						List<byte> _data = new List<byte>();
 
 						AddLog("Serial connection established.", true);
@@ -282,19 +282,19 @@ namespace Bootloader.CalviLor
 								{
 									if (_data[i] == 0x43)
 									{
-										erase_not_supported = true;
+										erase_supported = true;
 									}
 									if (_data[i] == 0x44)
 									{
-										extended_erase_not_supported = true;
+										extended_erase_supported = true;
 									}
 								}
 							}
 							catch
 							{
 								command_result = 0;
-								erase_not_supported = false;
-								extended_erase_not_supported = false;
+								erase_supported = false;
+								extended_erase_supported = false;
 							}
 							retVal &= SendCommand(eSTMCommand.GETVERSION, ref _data);
 							try
@@ -338,7 +338,7 @@ namespace Bootloader.CalviLor
 						//Erase
 						if (retVal == true)
 						{
-							if (erase_not_supported == true)
+							if (erase_supported == true)
 							{
 								AddLog("Full erase by normal erase => please wait", true, false);
 								_data.Clear();
@@ -352,7 +352,7 @@ namespace Bootloader.CalviLor
 									AddLog("Full erase by normal erase => failed", true, true);
 								}
 							}
-							else if (extended_erase_not_supported == true)
+							else if (extended_erase_supported == true)
 							{
 								AddLog("Full erase by extended erase => please wait", true, false);
 								_data.Clear();
