@@ -746,9 +746,9 @@ namespace Bootloader.CalviLor
 						m_api.SetRTS(false); //SetRTS equals SetNRST (nRST is inverted)
 						Thread.Sleep(startup_sleep_duration);
 						ClearStream();
-						byte[] data1 = new byte[1 + 0];
-						data1[0] = (byte)command;
-						retVal = m_api.SendDataDirectMode(data1);
+						byte[] send_data = new byte[1 + 0];
+						send_data[0] = (byte)command;
+						retVal = m_api.SendDataDirectMode(send_data);
 						if (retVal == false)
 						{
 							break;
@@ -759,10 +759,10 @@ namespace Bootloader.CalviLor
 				case eSTMCommand.GET:
 					{
 						ClearStream();
-						byte[] data2 = new byte[1 + 1];
-						data2[0] = (byte)command;
-						data2[1] = GetComplement(data2[0]);
-						retVal = m_api.SendDataDirectMode(data2);
+						byte[] send_data = new byte[1 + 1];
+						send_data[0] = (byte)command;
+						send_data[1] = GetComplement(send_data[0]);
+						retVal = m_api.SendDataDirectMode(send_data);
 						if (retVal == true)
 						{
 							retVal = WaitForAck();
@@ -781,10 +781,10 @@ namespace Bootloader.CalviLor
 				case eSTMCommand.GETVERSION:
 					{
 						ClearStream();
-						byte[] data3 = new byte[1 + 1];
-						data3[0] = (byte)command;
-						data3[1] = GetComplement(data3[0]);
-						retVal = m_api.SendDataDirectMode(data3);
+						byte[] send_data = new byte[1 + 1];
+						send_data[0] = (byte)command;
+						send_data[1] = GetComplement(send_data[0]);
+						retVal = m_api.SendDataDirectMode(send_data);
 						if (retVal == true)
 						{
 							retVal = WaitForAck();
@@ -803,10 +803,10 @@ namespace Bootloader.CalviLor
 				case eSTMCommand.GETID:
 					{
 						ClearStream();
-						byte[] data4 = new byte[1 + 1];
-						data4[0] = (byte)command;
-						data4[1] = GetComplement(data4[0]);
-						retVal = m_api.SendDataDirectMode(data4);
+						byte[] send_data = new byte[1 + 1];
+						send_data[0] = (byte)command;
+						send_data[1] = GetComplement(send_data[0]);
+						retVal = m_api.SendDataDirectMode(send_data);
 						if (retVal == true)
 						{
 							retVal = WaitForAck();
@@ -826,23 +826,23 @@ namespace Bootloader.CalviLor
 					{
 						int number_of_bytes = _data[4] + 1;
 						ClearStream();
-						byte[] data5 = new byte[1 + 1];
-						data5[0] = (byte)command;
-						data5[1] = GetComplement(data5[0]);
-						retVal = m_api.SendDataDirectMode(data5);
+						byte[] send_data = new byte[1 + 1];
+						send_data[0] = (byte)command;
+						send_data[1] = GetComplement(send_data[0]);
+						retVal = m_api.SendDataDirectMode(send_data);
 						if (retVal == true)
 						{
 							retVal = WaitForAck();
 						}
 						if (retVal == true)
 						{
-							data5 = new byte[1 + 4];
-							data5[0] = _data[0];
-							data5[1] = _data[1];
-							data5[2] = _data[2];
-							data5[3] = _data[3];
-							data5[4] = GetChecksum(data5, 4);
-							retVal = m_api.SendDataDirectMode(data5);
+							send_data = new byte[1 + 4];
+							send_data[0] = _data[0];
+							send_data[1] = _data[1];
+							send_data[2] = _data[2];
+							send_data[3] = _data[3];
+							send_data[4] = GetChecksum(send_data, 4);
+							retVal = m_api.SendDataDirectMode(send_data);
 						}
 						if (retVal == true)
 						{
@@ -850,10 +850,10 @@ namespace Bootloader.CalviLor
 						}
 						if (retVal == true)
 						{
-							data5 = new byte[1 + 1];
-							data5[0] = _data[4];
-							data5[1] = GetComplement(data5[0]);
-							retVal = m_api.SendDataDirectMode(data5);
+							send_data = new byte[1 + 1];
+							send_data[0] = _data[4];
+							send_data[1] = GetComplement(send_data[0]);
+							retVal = m_api.SendDataDirectMode(send_data);
 						}
 						if (retVal == true)
 						{
@@ -869,23 +869,23 @@ namespace Bootloader.CalviLor
 				case eSTMCommand.GO:
 					{
 						ClearStream();
-						byte[] data6 = new byte[1 + 1];
-						data6[0] = (byte)command;
-						data6[1] = GetComplement(data6[0]);
-						retVal = m_api.SendDataDirectMode(data6);
+						byte[] send_data = new byte[1 + 1];
+						send_data[0] = (byte)command;
+						send_data[1] = GetComplement(send_data[0]);
+						retVal = m_api.SendDataDirectMode(send_data);
 						if (retVal == true)
 						{
 							retVal = WaitForAck();
 						}
 						if (retVal == true)
 						{
-							data6 = new byte[1 + 4];
-							data6[0] = _data[0];
-							data6[1] = _data[1];
-							data6[2] = _data[2];
-							data6[3] = _data[3];
-							data6[4] = GetChecksum(data6, 4);
-							retVal = m_api.SendDataDirectMode(data6);
+							send_data = new byte[1 + 4];
+							send_data[0] = _data[0];
+							send_data[1] = _data[1];
+							send_data[2] = _data[2];
+							send_data[3] = _data[3];
+							send_data[4] = GetChecksum(send_data, 4);
+							retVal = m_api.SendDataDirectMode(send_data);
 						}
 						if (retVal == true)
 						{
@@ -902,23 +902,23 @@ namespace Bootloader.CalviLor
 					{
 						int number_of_bytes = _data[4] + 1;
 						ClearStream();
-						byte[] data7 = new byte[1 + 1];
-						data7[0] = (byte)command;
-						data7[1] = GetComplement(data7[0]);
-						retVal = m_api.SendDataDirectMode(data7);
+						byte[] send_data = new byte[1 + 1];
+						send_data[0] = (byte)command;
+						send_data[1] = GetComplement(send_data[0]);
+						retVal = m_api.SendDataDirectMode(send_data);
 						if (retVal == true)
 						{
 							retVal = WaitForAck();
 						}
 						if (retVal == true)
 						{
-							data7 = new byte[1 + 4];
-							data7[0] = _data[0];
-							data7[1] = _data[1];
-							data7[2] = _data[2];
-							data7[3] = _data[3];
-							data7[4] = GetChecksum(data7, 4);
-							retVal = m_api.SendDataDirectMode(data7);
+							send_data = new byte[1 + 4];
+							send_data[0] = _data[0];
+							send_data[1] = _data[1];
+							send_data[2] = _data[2];
+							send_data[3] = _data[3];
+							send_data[4] = GetChecksum(send_data, 4);
+							retVal = m_api.SendDataDirectMode(send_data);
 						}
 						if (retVal == true)
 						{
@@ -926,14 +926,14 @@ namespace Bootloader.CalviLor
 						}
 						if (retVal == true)
 						{
-							data7 = new byte[2 + number_of_bytes];
-							data7[0] = _data[4];
+							send_data = new byte[2 + number_of_bytes];
+							send_data[0] = _data[4];
 							for (int i = 0; i < number_of_bytes; i++)
 							{
-								data7[1 + i] = _data[5 + i];
+								send_data[1 + i] = _data[5 + i];
 							}
-							data7[1 + number_of_bytes] = GetChecksum(data7, 1 + number_of_bytes);
-							retVal = m_api.SendDataDirectMode(data7);
+							send_data[1 + number_of_bytes] = GetChecksum(send_data, 1 + number_of_bytes);
+							retVal = m_api.SendDataDirectMode(send_data);
 						}
 						if (retVal == false)
 						{
@@ -945,10 +945,10 @@ namespace Bootloader.CalviLor
 				case eSTMCommand.ERASE:
 					{
 						ClearStream();
-						byte[] data8 = new byte[1 + 1];
-						data8[0] = (byte)command;
-						data8[1] = GetComplement(data8[0]);
-						retVal = m_api.SendDataDirectMode(data8);
+						byte[] send_data = new byte[1 + 1];
+						send_data[0] = (byte)command;
+						send_data[1] = GetComplement(send_data[0]);
+						retVal = m_api.SendDataDirectMode(send_data);
 						if (retVal == true)
 						{
 							retVal = WaitForAck();
@@ -956,10 +956,10 @@ namespace Bootloader.CalviLor
 						if (_data.Count == 0)
 						{
 
-							data8 = new byte[1 + 1];
-							data8[0] = (byte)(0xFF);
-							data8[1] = GetComplement(data8[0]);
-							retVal = m_api.SendDataDirectMode(data8);
+							send_data = new byte[1 + 1];
+							send_data[0] = (byte)(0xFF);
+							send_data[1] = GetComplement(send_data[0]);
+							retVal = m_api.SendDataDirectMode(send_data);
 							if (retVal == false)
 							{
 								break;
@@ -971,21 +971,21 @@ namespace Bootloader.CalviLor
 				case eSTMCommand.EXTENDEDERASE:
 					{
 						ClearStream();
-						byte[] data9 = new byte[1 + 1];
-						data9[0] = (byte)command;
-						data9[1] = GetComplement(data9[0]);
-						retVal = m_api.SendDataDirectMode(data9);
+						byte[] send_data = new byte[1 + 1];
+						send_data[0] = (byte)command;
+						send_data[1] = GetComplement(send_data[0]);
+						retVal = m_api.SendDataDirectMode(send_data);
 						if (retVal == true)
 						{
 							retVal = WaitForAck();
 						}
 						if (_data.Count == 0)
 						{
-							data9 = new byte[2 + 1];
-							data9[0] = (byte)(0xFF);
-							data9[1] = (byte)(0xFF);
-							data9[2] = GetComplement(data9[1]);
-							retVal = m_api.SendDataDirectMode(data9);
+							send_data = new byte[2 + 1];
+							send_data[0] = (byte)(0xFF);
+							send_data[1] = (byte)(0xFF);
+							send_data[2] = GetComplement(send_data[1]);
+							retVal = m_api.SendDataDirectMode(send_data);
 							if (retVal == true)
 							{
 								retVal = WaitForAckLong();
@@ -996,10 +996,10 @@ namespace Bootloader.CalviLor
 				case eSTMCommand.WRITEUNPROTECT:
 					{
 						ClearStream();
-						byte[] data10 = new byte[1 + 1];
-						data10[0] = (byte)command;
-						data10[1] = GetComplement(data10[0]);
-						retVal = m_api.SendDataDirectMode(data10);
+						byte[] send_data = new byte[1 + 1];
+						send_data[0] = (byte)command;
+						send_data[1] = GetComplement(send_data[0]);
+						retVal = m_api.SendDataDirectMode(send_data);
 						if (retVal == true)
 						{
 							retVal = WaitForAck();
@@ -1014,10 +1014,10 @@ namespace Bootloader.CalviLor
 				case eSTMCommand.REBOOT:
 					{
 						ClearStream();
-						byte[] data11 = new byte[1 + 1];
-						data11[0] = (byte)'s';
-						data11[1] = GetComplement(data11[0]);
-						retVal = m_api.SendDataDirectMode(data11);
+						byte[] send_data = new byte[1 + 1];
+						send_data[0] = (byte)'s';
+						send_data[1] = GetComplement(send_data[0]);
+						retVal = m_api.SendDataDirectMode(send_data);
 						if (retVal == true)
 						{
 							retVal = WaitForAck();
@@ -1040,13 +1040,13 @@ namespace Bootloader.CalviLor
 
 		private void AddLog(string str, bool newline, bool replace_last_line)
 		{
-			string str2 = "";
+			string filtered_str = "";
 			for (int i = 0; i < str.Length; i++)
 			{
 				char chr = Convert.ToChar(str.Substring(i, 1));
 				if (Convert.ToByte(chr) != 0)
 				{
-					str2 += chr;
+					filtered_str += chr;
 				}
 			}
 
@@ -1069,7 +1069,7 @@ namespace Bootloader.CalviLor
 					}
 				}
 
-				m_logdata += str2;
+				m_logdata += filtered_str;
 				if (newline == true)
 				{
 					m_logdata += "\r\n";
