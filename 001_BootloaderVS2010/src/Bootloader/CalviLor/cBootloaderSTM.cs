@@ -393,7 +393,7 @@ namespace Bootloader.CalviLor
 									_data.Add(Convert.ToByte(m_page_size - 1));
 									for (k = 0; k < m_page_size; k++)
 									{
-										_data.Add(Convert.ToByte(m_pages[m_page_cnt][k]));
+										_data.Add(m_pages[m_page_cnt][k]);
 									}
 									retVal = SendCommand(eSTMCommand.WRITEMEMORY, ref _data);
 									Thread.Sleep(10);
@@ -863,7 +863,7 @@ namespace Bootloader.CalviLor
 						{
 							break;
 						}
-						retVal = WaitForData(ref _data, (int)(number_of_bytes));
+						retVal = WaitForData(ref _data, number_of_bytes);
 						break;
 					}
 				case eSTMCommand.GO:

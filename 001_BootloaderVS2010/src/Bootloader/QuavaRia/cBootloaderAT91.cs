@@ -431,7 +431,7 @@ namespace Bootloader.QuavaRia
         data[9] = (byte)((value >> 24) & 0xFF);
         for (ii = 0; ii < m_page_size; ii++)
         {
-          data[10 + ii] = (byte)(m_pages[m_current_download_file_index][value - 64][ii]);
+          data[10 + ii] = m_pages[m_current_download_file_index][value - 64][ii];
         }
         data[14 + m_page_size - 4] = (byte)(value & 0xFF);
         data[14 + m_page_size - 3] = (byte)((value >> 8) & 0xFF);
