@@ -280,11 +280,11 @@ namespace Bootloader.CalviLor
 								}
 								for (i = 1; i < _data.Count; i++)
 								{
-									if (_data[i] == 0x43)
+									if (_data[i] == (byte)eSTMCommand.ERASE)
 									{
 										erase_supported = true;
 									}
-									if (_data[i] == 0x44)
+									if (_data[i] == (byte)eSTMCommand.EXTENDEDERASE)
 									{
 										extended_erase_supported = true;
 									}
