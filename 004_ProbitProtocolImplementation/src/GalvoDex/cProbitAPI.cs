@@ -530,7 +530,7 @@ namespace GalvoDex
                 long timeout = 0;
                 lock(m_timeout_lock)
                 {
-                    timeout = cTime.GetDelta(cTime.eDeltaFormat.msec,
+                    timeout = cTime.GetDelta(cTime.eDeltaFormat.MILLISECONDS,
                                              m_timeout_timestamp);
                 }
 
@@ -615,12 +615,12 @@ namespace GalvoDex
                             if(m_stream_timeout_reset == true)
                             {
                                 m_stream_timeout_reset = false;
-                                m_stream_timeout_timestamp = cTime.GetNow(cTime.eDeltaFormat.msec);
+                                m_stream_timeout_timestamp = cTime.GetNow(cTime.eDeltaFormat.MILLISECONDS);
                                 stream_timeout_steps = 0;
                             }
 
                             // check if the stream timeout is reached
-                            if(cTime.GetDelta(cTime.eDeltaFormat.msec, m_stream_timeout_timestamp) > DEFAULT_STREAM_TIMEOUT)
+                            if(cTime.GetDelta(cTime.eDeltaFormat.MILLISECONDS, m_stream_timeout_timestamp) > DEFAULT_STREAM_TIMEOUT)
                             {
                                 // multiple retries
                                 if(stream_timeout_steps < DEFAULT_STREAM_TIMEOUT_TRYOUTS)
@@ -698,7 +698,7 @@ namespace GalvoDex
                         lock(m_timeout_lock)
                         {
                             // get the current time and save it as the last send event
-                            m_timeout_timestamp = cTime.GetNow(cTime.eDeltaFormat.msec);
+                            m_timeout_timestamp = cTime.GetNow(cTime.eDeltaFormat.MILLISECONDS);
                             m_timeout_thread_state = 1;
                         }
                     }
