@@ -73,14 +73,14 @@ namespace GalvoDex.COMPort
             return m_is_initialized;
         }
 
-        public bool GetConnectionList(List<cProbitConnectionInfo> bravilix_connection_list)
+        public bool GetConnectionList(List<cProbitConnectionInfo> probit_connection_list)
         {
-            return DoDeviceDiscovery(bravilix_connection_list, true);
+            return DoDeviceDiscovery(probit_connection_list, true);
         }
 
-        public bool GetConnectionList(List<cProbitConnectionInfo> bravilix_connection_list, bool filter)
+        public bool GetConnectionList(List<cProbitConnectionInfo> probit_connection_list, bool filter)
         {
-            return DoDeviceDiscovery(bravilix_connection_list, filter);
+            return DoDeviceDiscovery(probit_connection_list, filter);
         }
 
         public Stream ConnectTo(int host_id, string host_pin)
@@ -203,25 +203,25 @@ namespace GalvoDex.COMPort
 
 /**********************************************************************/
 
-        private bool DoDeviceDiscovery(List<cProbitConnectionInfo> bravilix_connection_list, bool filter)
+        private bool DoDeviceDiscovery(List<cProbitConnectionInfo> probit_connection_list, bool filter)
         {
-            if ((m_comport_client != null) && (bravilix_connection_list != null) && (m_is_initialized) && (!m_comport_client.IsOpen))
+            if ((m_comport_client != null) && (probit_connection_list != null) && (m_is_initialized) && (!m_comport_client.IsOpen))
             {
                 ScanPorts(filter);
 
                 List<cProbitConnectionInfo> other_connection_list = new List<cProbitConnectionInfo>();
                 for (int i = 0; i < m_comport_device_info.Count; ++i)
                 {
-                    cProbitConnectionInfo bravilix_connection_info = new cProbitConnectionInfo(Defines.ePhysicalLayerType.COMPORT, i, m_comport_device_info[i].m_device_name,
-                                                                                   m_comport_device_info[i].m_device_comport_name, m_comport_device_info[i].m_device_id,
-                                                                                   m_comport_device_info[i].m_device_comport_in_use, m_comport_device_info[i].m_device_is_active);
+                    cProbitConnectionInfo probit_connection_info = new cProbitConnectionInfo(Defines.ePhysicalLayerType.COMPORT, i, m_comport_device_info[i].m_device_name,
+                                                                                 m_comport_device_info[i].m_device_comport_name, m_comport_device_info[i].m_device_id,
+                                                                                 m_comport_device_info[i].m_device_comport_in_use, m_comport_device_info[i].m_device_is_active);
 
-                    if (bravilix_connection_info.GetChannelNumber() == 0)
+                    if (probit_connection_info.GetChannelNumber() == 0)
                     {
                         bool is_already_added = false;
-                        for (int j = 0; j < bravilix_connection_list.Count; ++j)
+                        for (int j = 0; j < probit_connection_list.Count; ++j)
                         {
-                            if (bravilix_connection_list[j].IsSameDevice(bravilix_connection_info.m_device_id) == true)
+                            if (probit_connection_list[j].IsSameDevice(probit_connection_info.m_device_id) == true)
                             {
                                 is_already_added = true;
                                 break;
@@ -229,10 +229,10 @@ namespace GalvoDex.COMPort
                         }
 
                         if (is_already_added == false)
-                            bravilix_connection_list.Add(bravilix_connection_info);
+                            probit_connection_list.Add(probit_connection_info);
                     }
                     else
-                        other_connection_list.Add(bravilix_connection_info);
+                        other_connection_list.Add(probit_connection_info);
                 }
 
                 // duplicated된 장치를 filter해주는 코드. 
@@ -241,11 +241,11 @@ namespace GalvoDex.COMPort
                     cProbitConnectionInfo other_connection = other_connection_list[0];
 
                     int index = -1;
-                    for (int i = 0; i < bravilix_connection_list.Count; ++i)
+                    for (int i = 0; i < probit_connection_list.Count; ++i)
                     {
-                        if (bravilix_connection_list[i].IsSameDevice(other_connection.m_device_id) == true)
+                        if (probit_connection_list[i].IsSameDevice(other_connection.m_device_id) == true)
                         {
-                            if (bravilix_connection_list[i].GetChannelNumber() != other_connection.GetChannelNumber())
+                            if (probit_connection_list[i].GetChannelNumber() != other_connection.GetChannelNumber())
                             {
                                 index = i;
                             }
@@ -255,7 +255,7 @@ namespace GalvoDex.COMPort
 
                     if (index >= 0)
                     {
-                        bravilix_connection_list[index].multichannel_connection_info.Add(other_connection);
+                        probit_connection_list[index].multichannel_connection_info.Add(other_connection);
                     }
 
                     other_connection_list.RemoveAt(0);
@@ -267,7 +267,7 @@ namespace GalvoDex.COMPort
             return false;
         }
 
-        private bool CheckCOMPortForBravilix2(cCOMPortDeviceInfo comport_device_info, String device_name, String comport_name, bool filter)
+        private bool CheckCOMPortForProbit2(cCOMPortDeviceInfo comport_device_info, String device_name, String comport_name, bool filter)
         {
             if ((comport_device_info != null) && (device_name != null) && (comport_name != null))
             {
@@ -377,7 +377,7 @@ namespace GalvoDex.COMPort
             return false;
         }
 
-        private bool CheckCOMPortForBravilix1(cCOMPortDeviceInfo comport_device_info, String device_manager_name, String id, bool filter)
+        private bool CheckCOMPortForProbit1(cCOMPortDeviceInfo comport_device_info, String device_manager_name, String id, bool filter)
         {
             if ((comport_device_info != null) && (device_manager_name != null))
             {
@@ -517,10 +517,10 @@ namespace GalvoDex.COMPort
 
                     if ((device_name != null) && (id != null))
                     {
-                        // Query DEVICE_NAME and COM port name to check Bravilix
+                        // Query DEVICE_NAME and COM port name to check Probit
                         try
                         {
-                            if (CheckCOMPortForBravilix1(comport_device_info, device_name.ToString(), id.ToString(), filter))
+                            if (CheckCOMPortForProbit1(comport_device_info, device_name.ToString(), id.ToString(), filter))
                             {
                                 m_comport_device_info.Add(comport_device_info);
                             }
@@ -548,8 +548,8 @@ namespace GalvoDex.COMPort
 
                     try
                     {
-                        // Query DEVICE_NAME and COM port name to check Bravilix
-                        if (CheckCOMPortForBravilix2(comport_device_info_2, queryObj["InstanceName"].ToString(), queryObj["PortName"].ToString(), filter))
+                        // Query DEVICE_NAME and COM port name to check Probit
+                        if (CheckCOMPortForProbit2(comport_device_info_2, queryObj["InstanceName"].ToString(), queryObj["PortName"].ToString(), filter))
                         {
                             // 1st-way와 2nd-way에서 중복되지 않는 장치들만 가져오도록. 
                             // PortName으로 중복 판단. 
