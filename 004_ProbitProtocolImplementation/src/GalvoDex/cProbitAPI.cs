@@ -76,7 +76,7 @@ namespace GalvoDex
         #region Initalization
         public cProbitAPI()
 		{
-			m_comport = new cCOMPort(230400);
+			m_comport = new cCOMPort(cProbitConnectionInfo.DEFAULT_PROBIT_BAUDRATE);
 			m_selected_layer = Defines.ePhysicalLayerType.UNKNOWN;
 
             m_update_receive_event = null;
@@ -302,17 +302,17 @@ namespace GalvoDex
                         {
                             // set the fast baudrate of the com port ONLY for a Probit > Lab device
                             if(connection.m_device_type == Defines.eHardwareDeviceType.QUAVARIA)
-                                m_comport.SetBaudrate(230400);
+                                m_comport.SetBaudrate(cProbitConnectionInfo.DEFAULT_QUAVARIA_BAUDRATE);
                             else if(connection.m_device_type == Defines.eHardwareDeviceType.CALVILOR)
-                                m_comport.SetBaudrate(921600);
+                                m_comport.SetBaudrate(cProbitConnectionInfo.DEFAULT_CALVILOR_BAUDRATE);
                             else if(connection.m_device_type == Defines.eHardwareDeviceType.PROBIT_DIAGNOSTIC)
-                                m_comport.SetBaudrate(921600);
+                                m_comport.SetBaudrate(cProbitConnectionInfo.DEFAULT_PROBIT_DIAGNOSTIC_BAUDRATE);
                             else if(connection.m_device_type == Defines.eHardwareDeviceType.PROBIT_SNIFFER)
-                                m_comport.SetBaudrate(921600);
+                                m_comport.SetBaudrate(cProbitConnectionInfo.DEFAULT_PROBIT_SNIFFER_BAUDRATE);
                             else if(connection.m_device_type == Defines.eHardwareDeviceType.PROBIT_LAB2)
-                                m_comport.SetBaudrate(921600);
+                                m_comport.SetBaudrate(cProbitConnectionInfo.DEFAULT_PROBIT_LAB2_BAUDRATE);
                             else
-                                m_comport.SetBaudrate(230400);
+                                m_comport.SetBaudrate(cProbitConnectionInfo.DEFAULT_PROBIT_BAUDRATE);
                         }
                         else
                         {

@@ -276,34 +276,34 @@ namespace GalvoDex.COMPort
                     bool check = false;
                     int baudrate = DEFAULT_BAUDRATE;
 
-                    if (device_name.Contains("FTDIBUS\\VID_0403+PID_D047+"))
+                    if (device_name.Contains(cProbitConnectionInfo.basic_pbl2_id))
                     {
                         comport_device_info.m_device_name = Defines.eHardwareDeviceType.PROBIT_LAB2.ToString();
-                        baudrate = 921600;
+                        baudrate = cProbitConnectionInfo.DEFAULT_PROBIT_LAB2_BAUDRATE;
                         check = true;
                     }
-                    else if (device_name.Contains("FTDIBUS\\VID_0403+PID_D043+"))
+                    else if (device_name.Contains(cProbitConnectionInfo.basic_pbl_id))
                     {
                         comport_device_info.m_device_name = Defines.eHardwareDeviceType.QUAVARIA.ToString();
                         baudrate = DEFAULT_BAUDRATE;
                         check = true;
                     }
-                    else if (device_name.Contains("FTDIBUS\\VID_0403+PID_D044+"))
+                    else if (device_name.Contains(cProbitConnectionInfo.basic_pbg_id))
                     {
                         comport_device_info.m_device_name = Defines.eHardwareDeviceType.CALVILOR.ToString();
-                        baudrate = 921600;
+                        baudrate = cProbitConnectionInfo.DEFAULT_CALVILOR_BAUDRATE;
                         check = true;
                     }
-                    else if (device_name.Contains("FTDIBUS\\VID_0403+PID_D045+"))
+                    else if (device_name.Contains(cProbitConnectionInfo.basic_pbd_id))
                     {
                         comport_device_info.m_device_name = Defines.eHardwareDeviceType.PROBIT_DIAGNOSTIC.ToString();
-                        baudrate = 921600;
+                        baudrate = cProbitConnectionInfo.DEFAULT_PROBIT_DIAGNOSTIC_BAUDRATE;
                         check = true;
                     }
-                    else if (device_name.Contains("FTDIBUS\\VID_0403+PID_D046+"))
+                    else if (device_name.Contains(cProbitConnectionInfo.basic_pbs_id))
                     {
                         comport_device_info.m_device_name = Defines.eHardwareDeviceType.PROBIT_SNIFFER.ToString();
-                        baudrate = 921600;
+                        baudrate = cProbitConnectionInfo.DEFAULT_PROBIT_SNIFFER_BAUDRATE;
                         check = true;
                     }
                     else
@@ -389,7 +389,7 @@ namespace GalvoDex.COMPort
                     if (device_manager_name.Contains(cProbitConnectionInfo.GetHardwareName(Defines.eHardwareDeviceType.PROBIT_LAB2)))
                     {
                         comport_device_info.m_device_name = Defines.eHardwareDeviceType.PROBIT_LAB2.ToString();
-                        baudrate = 921600;
+                        baudrate = cProbitConnectionInfo.DEFAULT_PROBIT_LAB2_BAUDRATE;
                         check = true;
                     }
                     else if (device_manager_name.Contains(cProbitConnectionInfo.GetHardwareName(Defines.eHardwareDeviceType.QUAVARIA)))
@@ -401,19 +401,19 @@ namespace GalvoDex.COMPort
                     else if (device_manager_name.Contains(cProbitConnectionInfo.GetHardwareName(Defines.eHardwareDeviceType.CALVILOR)))
                     {
                         comport_device_info.m_device_name = Defines.eHardwareDeviceType.CALVILOR.ToString();
-                        baudrate = 921600;
+                        baudrate = cProbitConnectionInfo.DEFAULT_CALVILOR_BAUDRATE;
                         check = true;
                     }
                     else if (device_manager_name.Contains(cProbitConnectionInfo.GetHardwareName(Defines.eHardwareDeviceType.PROBIT_DIAGNOSTIC)))
                     {
                         comport_device_info.m_device_name = Defines.eHardwareDeviceType.PROBIT_DIAGNOSTIC.ToString();
-                        baudrate = 921600;
+                        baudrate = cProbitConnectionInfo.DEFAULT_PROBIT_DIAGNOSTIC_BAUDRATE;
                         check = true;
                     }
                     else if (device_manager_name.Contains(cProbitConnectionInfo.GetHardwareName(Defines.eHardwareDeviceType.PROBIT_SNIFFER)))
                     {
                         comport_device_info.m_device_name = Defines.eHardwareDeviceType.PROBIT_SNIFFER.ToString();
-                        baudrate = 921600;
+                        baudrate = cProbitConnectionInfo.DEFAULT_PROBIT_SNIFFER_BAUDRATE;
                         check = true;
                     }
                     else
