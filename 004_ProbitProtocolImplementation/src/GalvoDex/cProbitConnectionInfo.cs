@@ -163,10 +163,9 @@ namespace GalvoDex
 
         public cProbitConnectionInfo GetCopy()
         {
-            cProbitConnectionInfo copy = new cProbitConnectionInfo(this.m_physical_layer_type, this.m_host_id,
-                                                                   this.m_device_type, this.m_device_comport_name,
-                                                                   this.m_device_id, this.m_device_comport_in_use, this.m_device_is_active);
-            return copy;
+            return new cProbitConnectionInfo(this.m_physical_layer_type, this.m_host_id,
+                                             this.m_device_type, this.m_device_comport_name,
+                                             this.m_device_id, this.m_device_comport_in_use, this.m_device_is_active);
         }
 
         /// <summary>

@@ -662,8 +662,7 @@ namespace GalvoDex.Communication
                                     {
                                         list.RemoveRange(0, frame_length);
                                     }
-                                    cProbitFrame probit_frame = new cProbitFrame(header, frame_id, frame_length, frame_packet_index, frame_checksum, value_data_list);
-                                    return probit_frame;
+                                    return new cProbitFrame(header, frame_id, frame_length, frame_packet_index, frame_checksum, value_data_list);
                                 }
                                 else
                                 {
