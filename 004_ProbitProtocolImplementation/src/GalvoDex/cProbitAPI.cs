@@ -34,7 +34,7 @@ namespace GalvoDex
 
         #region Variables
         private bool m_is_initialized;
-        private object m_uinit_lock;
+        private object m_uninit_lock;
 
 		private cCOMPort m_comport;
 
@@ -112,7 +112,7 @@ namespace GalvoDex
 
             m_timeout_thread = null;
 
-            m_uinit_lock = new object();
+            m_uninit_lock = new object();
             m_is_initialized = false;
 		}
 
@@ -178,7 +178,7 @@ namespace GalvoDex
 
         public bool Uninit()
         {
-            lock(m_uinit_lock)
+            lock(m_uninit_lock)
             {
                 if(m_is_initialized == true)
                 {
@@ -932,7 +932,7 @@ namespace GalvoDex
 
         private void ExceptionThread()
         {
-            lock(m_uinit_lock)
+            lock(m_uninit_lock)
             {
                 if(m_is_initialized == true)
                 {
