@@ -223,11 +223,11 @@ namespace GalvoDex.Communication
                 while ((data.Count > 0) && (!frame_detected))
                 {
                     // Maskierungsvariablen Initialisieren
-                    bool sync_dropped = false;
+                    bool enough_data = false;
                     bool checksum_error = false;
 
                     // Datenbytes konvertieren
-                    cProbitFrame result_frame = cProbitFrame.FromBytes(data, false, out sync_dropped, out checksum_error);
+                    cProbitFrame result_frame = cProbitFrame.FromBytes(data, false, out enough_data, out checksum_error);
 
                     // Fehlerzähler inkrementieren wenn Checksum-Error
                     if (checksum_error) m_checksum_error_counter++;
@@ -243,7 +243,7 @@ namespace GalvoDex.Communication
                     else
                     {
                         // Sync aufgefallen wenn keine weiteren Gültigen Daten vorhanden
-                        if (!sync_dropped)
+                        if (!enough_data)
                             break;
 
                         // Syncfehlerzähler inkrementieren
@@ -291,11 +291,11 @@ namespace GalvoDex.Communication
             if ((data != null) && m_stream_initialized)
             {
                 // Dummy-Variable initalisieren
-                bool sync_detected = true;
+                bool enough_data = true;
                 bool checksum_error = false;
 
                 // Frame prüfen und bei Erfülllung konvertieren
-                cProbitFrame frame = cProbitFrame.FromBytes(data, true, out sync_detected, out checksum_error);
+                cProbitFrame frame = cProbitFrame.FromBytes(data, true, out enough_data, out checksum_error);
 
                 // Frame Checken
                 if (frame != null)
