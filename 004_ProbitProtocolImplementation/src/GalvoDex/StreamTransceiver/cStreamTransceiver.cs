@@ -427,7 +427,7 @@ namespace GalvoDex.StreamTransceiver
             int in_byte = -1;
             bool errored = false;
             List<byte> buffered_data = new List<byte>();
-            List<byte> dropped_data = new List<byte>();
+            List<byte> tail_data = new List<byte>();
             bool? return_code;
 
             // Loop-Thread
@@ -460,7 +460,7 @@ namespace GalvoDex.StreamTransceiver
                     // Eventinvokation ausführen
                     try
                     {
-                        return_code = m_proof_received_data(buffered_data, dropped_data);
+                        return_code = m_proof_received_data(buffered_data, tail_data);
                     }
                     catch
                     {
@@ -472,8 +472,8 @@ namespace GalvoDex.StreamTransceiver
                     {
                         buffered_data.Clear();
                         buffered_data.TrimExcess();
-                        dropped_data.Clear();
-                        dropped_data.TrimExcess();
+                        tail_data.Clear();
+                        tail_data.TrimExcess();
                     }
                     else
                     {
@@ -488,10 +488,10 @@ namespace GalvoDex.StreamTransceiver
                             }
 
                             // Wechselspeicher von Last- und Filledbuffer
-                            buffered_data = dropped_data;
+                            buffered_data = tail_data;
 
                             // Wegfallener Buffer leeren
-                            dropped_data = new List<byte>();
+                            tail_data = new List<byte>();
                         }
                     }
                 }
