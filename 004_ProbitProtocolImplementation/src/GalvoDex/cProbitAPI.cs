@@ -1334,7 +1334,7 @@ namespace GalvoDex
 
                 for(int i = 0; i < device_data_list.Length; i++)
                 {
-                    if(((object)device_data_list[i] != null) && (device_data_list[i].m_values != null) && (device_data_list[i].m_values.Count > 0))
+                    if((device_data_list[i] != null) && (device_data_list[i].m_values != null) && (device_data_list[i].m_values.Count > 0))
                         parameters.Add(device_data_list[i]);
                     else
                         error = true;
@@ -1359,7 +1359,7 @@ namespace GalvoDex
             {
                 for(int i = 0; i < device_data_type_list.Length; i++)
                 {
-                    if((object)device_data_type_list[i] != null)
+                    if(device_data_type_list[i] != null)
                         parameters.Add(device_data_type_list[i]);
                     else
                         error = true;
@@ -1403,7 +1403,7 @@ namespace GalvoDex
             bool error = false;
 
             parameters.Add(new cUChar((byte)clear_trigger_action));
-            if(((object)action_target != null) && ((object)action_parameter != null) && ((object)condition != null))
+            if((action_target != null) && (action_parameter != null) && (condition != null))
             {
                 parameters.Add(action_target);
                 parameters.Add(action_parameter);
@@ -1481,7 +1481,7 @@ namespace GalvoDex
             List<aProbitDataType> parameters = new List<aProbitDataType>();
             parameters.Add(new cBool(buffer_clear));
 
-            if((object)session_control != null)
+            if(session_control != null)
                 parameters.Add(session_control);
 
             if(timing_data_list != null)
@@ -1498,10 +1498,10 @@ namespace GalvoDex
             List<aProbitDataType> parameters = new List<aProbitDataType>();
             parameters.Add(new cBool(buffer_clear));
 
-            if((object)session_control != null)
+            if(session_control != null)
                 parameters.Add(session_control);
 
-            if((object)bit_frame_data != null)
+            if(bit_frame_data != null)
                 parameters.Add(bit_frame_data);
 
             return SendProbitFrame(cProbitFrame.eProbitCommand.BUILD_SESSION_BUFFER_BIT_FRAME, parameters);
@@ -1513,10 +1513,10 @@ namespace GalvoDex
             parameters.Add(new cBool(pipe_clear));
             parameters.Add(new cBool(pipe_start));
 
-            if((object)session_control != null)
+            if(session_control != null)
                 parameters.Add(session_control);
 
-            if((object)bit_frame_data != null)
+            if(bit_frame_data != null)
                 parameters.Add(bit_frame_data);
 
             return SendProbitFrame(cProbitFrame.eProbitCommand.ADD_SESSION_PIPE_BIT_FRAME, parameters);
@@ -1554,7 +1554,7 @@ namespace GalvoDex
 
                 for(int i = 0; i < gear_data_list.Length; i++)
                 {
-                    if(((object)gear_data_list[i] != null) && (gear_data_list[i].m_values != null) && (gear_data_list[i].m_values.Count > 0))
+                    if((gear_data_list[i] != null) && (gear_data_list[i].m_values != null) && (gear_data_list[i].m_values.Count > 0))
                         parameters.Add(gear_data_list[i]);
                     else
                         error = true;
@@ -1580,7 +1580,7 @@ namespace GalvoDex
             {
                 for(int i = 0; i < gear_data_type_list.Length; i++)
                 {
-                    if((object)gear_data_type_list[i] != null)
+                    if(gear_data_type_list[i] != null)
                         parameters.Add(gear_data_type_list[i]);
                     else
                         error = true;
@@ -1610,10 +1610,10 @@ namespace GalvoDex
         {
             List<aProbitDataType> parameters = new List<aProbitDataType>();
 
-            if((object)session_control != null)
+            if(session_control != null)
                 parameters.Add(session_control);
 
-            if((object)bit_frame_data != null)
+            if(bit_frame_data != null)
                 parameters.Add(bit_frame_data);
 
             parameters.Add(new cUShort(generator_repeats));

@@ -54,7 +54,7 @@ namespace ProbitConstants.Probit.Defines
         {
             source_is_list = IsList(required_type);
             source_type = source_is_list ? required_type.GetGenericArguments()[0] : required_type;
-            return ((object)value != null) && (value.GetType() == source_type);
+            return (value != null) && (value.GetType() == source_type);
         }
 
         /// <summary>

@@ -349,7 +349,7 @@ namespace ProbitConstants.Probit.Defines
         /// </summary>
         public static bool IsValid(cDeviceData device_data)
         {
-            if (((object)device_data == null) || (device_data.m_data_type == null) || (device_data.m_values == null))
+            if ((device_data == null) || (device_data.m_data_type == null) || (device_data.m_values == null))
             {
                 return false;
             }
@@ -360,7 +360,7 @@ namespace ProbitConstants.Probit.Defines
             }
             for (int i = 0; i < value_types.Length; i++)
             {
-                if (((object)device_data.m_values[i] == null) || (device_data.m_values[i].GetType() != value_types[i]))
+                if ((device_data.m_values[i] == null) || (device_data.m_values[i].GetType() != value_types[i]))
                 {
                     return false;
                 }

@@ -98,7 +98,7 @@ namespace ProbitConstants.Probit.Defines
         /// </summary>
         public static bool IsValid(cInformationData information_data)
         {
-            if (((object)information_data == null) || (information_data.m_info_values == null))
+            if ((information_data == null) || (information_data.m_info_values == null))
             {
                 return false;
             }
@@ -109,7 +109,7 @@ namespace ProbitConstants.Probit.Defines
             }
             for (int i = 0; i < value_types.Length; i++)
             {
-                if (((object)information_data.m_info_values[i] == null) || (information_data.m_info_values[i].GetType() != value_types[i]))
+                if ((information_data.m_info_values[i] == null) || (information_data.m_info_values[i].GetType() != value_types[i]))
                 {
                     return false;
                 }
