@@ -45,7 +45,7 @@ namespace SupportLibrary.Time
     public static class cTime
     {
         // Every caller counts in milliseconds.
-        public enum eDeltaFormat { MILLISECONDS, msec, Milliseconds_Accurat_Scale4 }
+        public enum eDeltaFormat { MILLISECONDS }
 
         public static long GetNow(eDeltaFormat format)
         {
