@@ -86,7 +86,7 @@ namespace MeasurementAPI.StreamTransceiver
 
         public void StartTransceive()
         {
-            bool t_tr_cr = false;
+            bool start_transmit_thread = false;
             if ((m_transmit_stream != null) && (m_transmit_thread == null))
             {
                 m_transmit_thread = new Thread(TransmitThread);
@@ -105,10 +105,10 @@ namespace MeasurementAPI.StreamTransceiver
                 }
                 m_transmit_stream.Flush();
 
-                t_tr_cr = true;
+                start_transmit_thread = true;
             }
 
-            bool t_rc_cr = false;
+            bool start_receive_thread = false;
             if ((m_receive_stream != null) && (m_receive_thread == null) && (m_proof_received_data != null))
             {
                 m_receive_thread = new Thread(ReceiveThread);
@@ -126,10 +126,10 @@ namespace MeasurementAPI.StreamTransceiver
                 }
                 m_receive_stream.Flush();
 
-                t_rc_cr = true;
+                start_receive_thread = true;
             }
 
-            bool t_inv_cr = false;
+            bool start_invokation_thread = false;
             if (m_invokation_thread == null)
             {
                 m_invokation_thread = new Thread(InvokationThread);
@@ -138,20 +138,20 @@ namespace MeasurementAPI.StreamTransceiver
                 m_invokation_thread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
                 m_invokation_thread_active = true;
 
-                t_inv_cr = true;
+                start_invokation_thread = true;
             }
 
-            if (t_tr_cr)
+            if (start_transmit_thread)
             {
                 m_transmit_thread.Start();
             }
 
-            if (t_rc_cr)
+            if (start_receive_thread)
             {
                 m_receive_thread.Start();
             }
 
-            if (t_inv_cr)
+            if (start_invokation_thread)
             {
                 m_invokation_thread.Start();
             }
