@@ -1510,7 +1510,7 @@ namespace MeasurementAPI
 				{
 					if (m_connected_communication_module != null)
 					{
-						m_connected_communication_module.MeasureStopNotificiation();
+						m_connected_communication_module.MeasureStopNotification();
 					}
 				}
 #endregion

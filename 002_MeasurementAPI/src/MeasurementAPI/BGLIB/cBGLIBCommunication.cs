@@ -134,7 +134,7 @@ namespace MeasurementAPI.BGLIB
     /// benachrichtigt das das gerät die messung beendete
     /// </summary>
     /// <returns>true=erfolgreich </returns>
-    public bool MeasureStopNotificiation()
+    public bool MeasureStopNotification()
     {
       return true;
     }

@@ -129,7 +129,7 @@ namespace MeasurementAPI.Extech
         }
 
 
-        public bool MeasureStopNotificiation()
+        public bool MeasureStopNotification()
         {
             m_stream_get_value = false;
 

@@ -120,7 +120,7 @@ namespace MeasurementAPI.Fluke
 			return false;
 		}
 
-		public bool MeasureStopNotificiation()
+		public bool MeasureStopNotification()
 		{
 			return true;
 		}

@@ -106,7 +106,7 @@ namespace MeasurementAPI.Korad
             return false;
         }
 
-        public bool MeasureStopNotificiation()
+        public bool MeasureStopNotification()
         {
             return true;
         }

@@ -105,7 +105,7 @@ namespace MeasurementAPI.RS232
             return false;
         }
 
-        public bool MeasureStopNotificiation()
+        public bool MeasureStopNotification()
         {
             return true;
         }

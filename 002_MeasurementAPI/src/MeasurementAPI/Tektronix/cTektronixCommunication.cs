@@ -109,7 +109,7 @@ namespace MeasurementAPI.Tektronix
             return false;
         }
 
-        public Boolean MeasureStopNotificiation() 
+        public Boolean MeasureStopNotification() 
         {
             return true;
         }

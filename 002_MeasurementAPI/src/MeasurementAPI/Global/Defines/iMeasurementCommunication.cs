@@ -19,7 +19,7 @@ namespace MeasurementAPI.Global.Defines
         bool SendData(List<byte> data);
         bool SendData(byte[] data);
 
-        bool MeasureStopNotificiation();
+        bool MeasureStopNotification();
 
         void ClearCommunicationCounter();
         void GetCommunicationCounter(ref int checksum_errors, ref int sync);
