@@ -1538,14 +1538,14 @@ namespace MeasurementAPI
 				//
 				// Have valid command and retries left?
 				//
-				bool dummy = false;
+				bool send_retry = false;
 				lock (m_send_lock)
 				{
 					// get some data
 					if ((m_current_command != null) && (m_num_current_commands > 0))
 					{
 						// retries left and an ACK must be expected...
-						dummy = ((m_current_command.m_retries_left > 0) && (m_current_command.m_acknowledges == 1));
+						send_retry = ((m_current_command.m_retries_left > 0) && (m_current_command.m_acknowledges == 1));
 
 						// retry used
 						m_current_command.m_retries_left--;
@@ -1571,7 +1571,7 @@ namespace MeasurementAPI
 
 
 				// retry thread if we did not give out a certain timeout!
-				if (dummy == true)
+				if (send_retry == true)
 				{
 					// we may have another timeout here
 					if (SendData(m_current_command.m_data, true) != true)
