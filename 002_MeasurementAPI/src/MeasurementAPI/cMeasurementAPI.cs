@@ -292,18 +292,18 @@ namespace MeasurementAPI
 		//
 		// CONNECTION
 		//
-		public bool GetConnectionList(List<cMeasurementConnectionInfo> connetion_list)
+		public bool GetConnectionList(List<cMeasurementConnectionInfo> connection_list)
 		{
 			// check inited
-			if ((connetion_list != null) && (m_is_initialized != false))
+			if ((connection_list != null) && (m_is_initialized != false))
 			{
 				// prepare
-				connetion_list.Clear();
+				connection_list.Clear();
 				bool retval = true;
 
 				// check all layers (magic trick is to append them after it all)
-				retval &= m_comport.GetConnectionList(connetion_list);
-				connetion_list.TrimExcess(); // new -> trim the excess to save RAM on destroy
+				retval &= m_comport.GetConnectionList(connection_list);
+				connection_list.TrimExcess(); // new -> trim the excess to save RAM on destroy
 
 				// done
 				return retval;
