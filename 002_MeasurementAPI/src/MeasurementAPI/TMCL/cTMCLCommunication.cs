@@ -209,9 +209,9 @@ namespace MeasurementAPI.TMCL
         // ist die anwendung angemeldet ?
         if (last_raw_data_byte != null && m_api_direct_receive_callback != null)
         {
-          List<byte> empty_data = null;
-          if (received_frames_found) { empty_data = cList<byte>.CopyList(data); }
-          m_api_direct_receive_callback(last_raw_data_byte.Value,empty_data);
+          List<byte> data_copy = null;
+          if (received_frames_found) { data_copy = cList<byte>.CopyList(data); }
+          m_api_direct_receive_callback(last_raw_data_byte.Value,data_copy);
         }
 
         //
