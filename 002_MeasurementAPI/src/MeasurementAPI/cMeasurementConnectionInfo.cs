@@ -137,9 +137,8 @@ namespace MeasurementAPI
 
 		public cMeasurementConnectionInfo GetCopy()
 		{
-			cMeasurementConnectionInfo info = new cMeasurementConnectionInfo(m_physical_layer_type, m_host_id, m_device_type,
-			                                                                 m_device_comport_name, m_device_comport_in_use);
-			return info;
+			return new cMeasurementConnectionInfo(m_physical_layer_type, m_host_id, m_device_type,
+			                                      m_device_comport_name, m_device_comport_in_use);
 		}
 
 		public string GetName()

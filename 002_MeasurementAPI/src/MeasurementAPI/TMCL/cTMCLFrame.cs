@@ -273,7 +273,7 @@ namespace MeasurementAPI.TMCL
             byte command  = list[1];
             byte axle     = list[2];
             byte dummy    = list[3];
-            Int32 value   = (Int32)(((Int32)list[4]<<24) | ((Int32)list[5]<<16) | ((Int32)list[6]<<8) | ((Int32)list[7]));
+            Int32 value   = (list[4]<<24) | (list[5]<<16) | (list[6]<<8) | list[7];
             if (remove_data) { list.RemoveRange(0,protocol_frame_length); }
 
             if (axle==100)
