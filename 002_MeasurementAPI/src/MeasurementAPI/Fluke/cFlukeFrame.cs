@@ -372,7 +372,7 @@ namespace MeasurementAPI.Fluke
 									}
 									else
 									{
-										value = null;;
+										value = null;
 										unit = "";
 									}
 								}
@@ -398,7 +398,7 @@ namespace MeasurementAPI.Fluke
 									}
 									else
 									{
-										value = null;;
+										value = null;
 										unit = "";
 									}
 								}
