@@ -370,7 +370,7 @@ namespace MeasurementAPI
 							//
 							if (overwrite_baudrate.HasValue == false)
 							{
-								m_comport.SetBaudrate(9600);
+								m_comport.SetBaudrate(cMeasurementConnectionInfo.DEFAULT_FLUKE_BAUDRATE);
 							}
 							else
 							{
@@ -428,7 +428,7 @@ namespace MeasurementAPI
 							//
 							if (overwrite_baudrate.HasValue == false)
 							{
-								m_comport.SetBaudrate(9600);
+								m_comport.SetBaudrate(cMeasurementConnectionInfo.DEFAULT_FLUKE_BAUDRATE);
 							}
 							else
 							{
@@ -487,7 +487,7 @@ namespace MeasurementAPI
 							//
 							if (overwrite_baudrate.HasValue == false)
 							{
-								m_comport.SetBaudrate(9600);
+								m_comport.SetBaudrate(cMeasurementConnectionInfo.DEFAULT_EXTECH_BAUDRATE);
 							}
 							else
 							{
@@ -545,7 +545,7 @@ namespace MeasurementAPI
 							//
 							if (overwrite_baudrate.HasValue == false)
 							{
-								m_comport.SetBaudrate(9600);
+								m_comport.SetBaudrate(cMeasurementConnectionInfo.DEFAULT_TEKTRONIX_BAUDRATE);
 							}
 							else
 							{
@@ -603,7 +603,7 @@ namespace MeasurementAPI
 							//
 							if (overwrite_baudrate.HasValue == false)
 							{
-								m_comport.SetBaudrate(9600);
+								m_comport.SetBaudrate(cMeasurementConnectionInfo.DEFAULT_KORAD_BAUDRATE);
 							}
 							else
 							{
@@ -719,7 +719,7 @@ namespace MeasurementAPI
 							//
 							if (overwrite_baudrate.HasValue == false)
 							{
-								m_comport.SetBaudrate(115200);
+								m_comport.SetBaudrate(cMeasurementConnectionInfo.DEFAULT_BGLIB_BAUDRATE);
 							}
 							else
 							{
@@ -777,7 +777,7 @@ namespace MeasurementAPI
 							//
 							if (overwrite_baudrate.HasValue == false)
 							{
-								m_comport.SetBaudrate(9600);
+								m_comport.SetBaudrate(cMeasurementConnectionInfo.DEFAULT_TMCL_BAUDRATE);
 							}
 							else
 							{
