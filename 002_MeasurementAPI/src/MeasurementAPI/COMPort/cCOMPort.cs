@@ -96,9 +96,9 @@ namespace MeasurementAPI.COMPort
             return m_is_initialized;
         }
 
-        public bool GetConnectionList(List<cMeasurementConnectionInfo> probit_connection_list)
+        public bool GetConnectionList(List<cMeasurementConnectionInfo> connection_list)
         {
-            return DoDeviceDiscovery(probit_connection_list);
+            return DoDeviceDiscovery(connection_list);
         }
 
         public Stream ConnectTo(int host_id, string host_pin)
