@@ -34,7 +34,7 @@ namespace MeasurementAPI
 		private bool m_is_initialized;
 
 		// uninit locker
-		private object m_uinit_lock;
+		private object m_uninit_lock;
 
 		// Answer receive event handler
 		private event dMeasurementReceive m_answer_receive_event;
@@ -143,7 +143,7 @@ namespace MeasurementAPI
 			m_timeout_thread = null; // dont start!
 
 			// init uninit lock
-			m_uinit_lock = new object();
+			m_uninit_lock = new object();
 
 			// last is inited false
 			m_is_initialized = false;
@@ -220,7 +220,7 @@ namespace MeasurementAPI
 
 		public bool Uninit()
 		{
-			lock (m_uinit_lock)
+			lock (m_uninit_lock)
 			{
 				// check inited
 				if (m_is_initialized != false)
@@ -1655,7 +1655,7 @@ namespace MeasurementAPI
 		private void ExceptionThread()
 		{
 			// lock uninit
-			lock (m_uinit_lock)
+			lock (m_uninit_lock)
 			{
 				// on good ones only
 				if (m_is_initialized == true)
