@@ -90,7 +90,7 @@ namespace Probit_Calibrator
 
                 m_current_api.MeasureValue(0);
 
-                ok = m_wait_for_current_measure_answer.WaitOne(5000);
+                ok = m_wait_for_current_measure_answer.WaitOne(DEFAULT_MEASURE_TIMEOUT);
 
                 if (ok)
                 {
@@ -119,7 +119,7 @@ namespace Probit_Calibrator
 
                 m_voltage_api.MeasureValue(0);
 
-                ok = m_wait_for_voltage_measure_answer.WaitOne(5000);
+                ok = m_wait_for_voltage_measure_answer.WaitOne(DEFAULT_MEASURE_TIMEOUT);
 
                 if (ok)
                 {
@@ -148,7 +148,7 @@ namespace Probit_Calibrator
 
                 m_voltage_api.MeasureValue(0);
 
-                ok = m_wait_for_voltage_measure_answer.WaitOne(5000);
+                ok = m_wait_for_voltage_measure_answer.WaitOne(DEFAULT_MEASURE_TIMEOUT);
 
                 if (ok)
                 {
@@ -177,7 +177,7 @@ namespace Probit_Calibrator
 
                 m_light_api.MeasureValue(0);
 
-                ok = m_wait_for_light_measure_answer.WaitOne(5000);
+                ok = m_wait_for_light_measure_answer.WaitOne(DEFAULT_MEASURE_TIMEOUT);
 
                 if (ok)
                 {
@@ -206,7 +206,7 @@ namespace Probit_Calibrator
 
                 m_scope_api.MeasureValue(type, channel);
 
-                ok = m_wait_for_scope_measure_answer.WaitOne(5000);
+                ok = m_wait_for_scope_measure_answer.WaitOne(DEFAULT_MEASURE_TIMEOUT);
 
                 if (ok)
                 {
@@ -394,9 +394,9 @@ namespace Probit_Calibrator
             if (wait_for_end)
             {
                 if (io_data_wait_mode)
-                    CURRENT_FRAME_ID = 51916;
+                    CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID_WAIT_IO_DATA;
                 else
-                    CURRENT_FRAME_ID = 51914;
+                    CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID_WAIT;
 
                 m_wait_for_probit_answer.Reset();
             }
@@ -410,13 +410,13 @@ namespace Probit_Calibrator
             if (wait_for_end)
             {
                 if (overwrite_timeout == null)
-                    overwrite_timeout = 5000;
+                    overwrite_timeout = DEFAULT_PROBIT_TIMEOUT;
 
                 bool ok = m_wait_for_probit_answer.WaitOne((int)overwrite_timeout);
-                CURRENT_FRAME_ID = 51915;
+                CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID;
                 return ok;
             }
-            CURRENT_FRAME_ID = 51915;
+            CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID;
             return true;
         }
         public bool Reset()
@@ -424,7 +424,7 @@ namespace Probit_Calibrator
             if (m_probit_api == null)
                 return false;
 
-            CURRENT_FRAME_ID = 51915;
+            CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID;
             SetupWait(true);
             m_probit_api.SetFrameID(CURRENT_FRAME_ID);
             m_probit_api.ResetDevice();
@@ -443,7 +443,7 @@ namespace Probit_Calibrator
             if (m_probit_api == null)
                 return false;
 
-            CURRENT_FRAME_ID = 51915;
+            CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID;
             SetupWait(true);
             m_probit_api.SetFrameID(CURRENT_FRAME_ID);
             m_probit_api.RebootDevice();
@@ -462,7 +462,7 @@ namespace Probit_Calibrator
             if (m_probit_api == null)
                 return false;
 
-            CURRENT_FRAME_ID = 51915;
+            CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID;
             SetupWait(true);
             m_probit_api.SetFrameID(CURRENT_FRAME_ID);
             m_probit_api.SetCalibrationOutputMode(enable);
@@ -478,7 +478,7 @@ namespace Probit_Calibrator
             if (m_probit_api == null)
                 return false;
 
-            CURRENT_FRAME_ID = 51915;
+            CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID;
             last_received_io_extension_data.Clear();
             SetupWait(true);
             m_probit_api.SetFrameID(CURRENT_FRAME_ID);
@@ -499,7 +499,7 @@ namespace Probit_Calibrator
             if (m_probit_api == null)
                 return false;
 
-            CURRENT_FRAME_ID = 51915;
+            CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID;
             last_received_rs232_data.Clear();
             last_received_io_extension_data.Clear();
             SetupWait(true,true);
@@ -555,7 +555,7 @@ namespace Probit_Calibrator
             if (m_probit_api == null)
                 return false;
 
-            CURRENT_FRAME_ID = 51915;
+            CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID;
             m_probit_information_data.ReadInformation();
 
             if (CurrentConnectedIsPBL)
@@ -598,7 +598,7 @@ namespace Probit_Calibrator
             if (m_probit_api == null)
                 return false;
 
-            CURRENT_FRAME_ID = 51915;
+            CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID;
 
             if (CurrentConnectedIsPBL)
             {
@@ -632,7 +632,7 @@ namespace Probit_Calibrator
             if (m_probit_api == null)
                 return 0;
 
-            CURRENT_FRAME_ID = 51915;
+            CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID;
 
             if (CurrentConnectedIsPBL)
             {
@@ -704,7 +704,7 @@ namespace Probit_Calibrator
             if (m_probit_api == null)
                 return 0;
 
-            CURRENT_FRAME_ID = 51915;
+            CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID;
 
             if (CurrentConnectedIsPBL)
             {
@@ -749,7 +749,7 @@ namespace Probit_Calibrator
             if (m_probit_api == null)
                 return false;
 
-            CURRENT_FRAME_ID = 51915;
+            CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID;
 
             if (CurrentConnectedIsPBL)
             {
@@ -796,7 +796,7 @@ namespace Probit_Calibrator
             if (m_probit_api == null)
                 return false;
 
-            CURRENT_FRAME_ID = 51915;
+            CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID;
 
             if (CurrentConnectedIsPBL2)
             {
@@ -815,7 +815,7 @@ namespace Probit_Calibrator
             if (m_probit_api == null)
                 return false;
 
-            CURRENT_FRAME_ID = 51915;
+            CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID;
 
             if (CurrentConnectedIsPBL2)
             {
@@ -835,7 +835,7 @@ namespace Probit_Calibrator
             if (m_probit_api == null)
                 return 0;
 
-            CURRENT_FRAME_ID = 51915;
+            CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID;
 
             if (CurrentConnectedIsPBL2)
             {
@@ -854,7 +854,7 @@ namespace Probit_Calibrator
             if (m_probit_api == null)
                 return false;
 
-            CURRENT_FRAME_ID = 51915;
+            CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID;
 
             if (CurrentConnectedIsPBL2)
             {
@@ -870,7 +870,7 @@ namespace Probit_Calibrator
             if (m_probit_api == null)
                 return false;
 
-            CURRENT_FRAME_ID = 51915;
+            CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID;
 
             if (CurrentConnectedIsPBL)
             {

@@ -15,7 +15,7 @@ namespace Probit_Calibrator
     partial class cCalibration
     {
         private int[] COMPATIBLE_FIRMWARE_VERSIONS = new int[] { 58 };
-        public static ushort CURRENT_FRAME_ID = 51915;
+        public static ushort CURRENT_FRAME_ID = DEFAULT_PROBIT_ANSWER_ID;
         private System.Threading.AutoResetEvent m_wait_for_probit_answer = new System.Threading.AutoResetEvent(true);
         private ushort m_wait_for_timing_data_id = 1;
         private List<cTimingData> m_wait_for_timing_data_list = new List<cTimingData>();

@@ -253,7 +253,7 @@ namespace Probit_Calibrator
                                             {
                                                 scope_data[parameter_sd] = (device_data_value.m_values[0] as ProbitConstants.Probit.Defines.cUChar).m_value;
                                             }
-                                            if (parameter_sd == 0xFFFF)
+                                            if (parameter_sd == SCOPE_CURRENT_VALUE_INDEX)
                                             {
                                                 scope_current_value = (device_data_value.m_values[0] as ProbitConstants.Probit.Defines.cUChar).m_value;
                                             }
