@@ -936,8 +936,7 @@ namespace Probit_Calibrator
         }
         private double? GetMeasurement2Callback(object[] data, ref object[] result_info)
         {
-            object[] pass_though = data as object[];
-            eAdjustingMode mode = (eAdjustingMode)pass_though[0];
+            eAdjustingMode mode = (eAdjustingMode)data[0];
             switch (mode)
             {
                 case eAdjustingMode.VOLTAGE_ADJ_DS:

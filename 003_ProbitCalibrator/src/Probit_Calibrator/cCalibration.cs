@@ -230,8 +230,7 @@ namespace Probit_Calibrator
                 {
                     int? output_digits = null;
                     String output_unit = null;
-                    double? measurement = meter_frame.GetValue(ref output_digits, ref output_unit);
-                    m_current_measure_answer = measurement;
+                    m_current_measure_answer = meter_frame.GetValue(ref output_digits, ref output_unit);
                     m_wait_for_current_measure_answer.Set();
                 }
             }
@@ -259,8 +258,7 @@ namespace Probit_Calibrator
                 {
                     int? output_digits = null;
                     String output_unit = null;
-                    double? measurement = meter_frame.GetValue(ref output_digits, ref output_unit);
-                    m_voltage_measure_answer = measurement;
+                    m_voltage_measure_answer = meter_frame.GetValue(ref output_digits, ref output_unit);
                     m_wait_for_voltage_measure_answer.Set();
                 }
             }
@@ -291,8 +289,7 @@ namespace Probit_Calibrator
                     {
                         int? output_digits = null;
                         String output_unit = null;
-                        double? measurement = meter_frame.GetValue(ref output_digits, ref output_unit);
-                        m_light_measure_answer = measurement;
+                        m_light_measure_answer = meter_frame.GetValue(ref output_digits, ref output_unit);
                         m_wait_for_light_measure_answer.Set();
 
                     }
@@ -328,8 +325,7 @@ namespace Probit_Calibrator
                     int? output_digits = null;
                     String output_unit = null;
                     String output_unit_prefix = null;
-                    double? measurement = meter_frame.GetValue(ref output_digits, ref output_unit, ref output_unit_prefix);
-                    m_scope_measure_answer = measurement;
+                    m_scope_measure_answer = meter_frame.GetValue(ref output_digits, ref output_unit, ref output_unit_prefix);
                     m_wait_for_scope_measure_answer.Set();
                 }
             }

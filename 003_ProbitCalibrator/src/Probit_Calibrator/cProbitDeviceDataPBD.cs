@@ -58,7 +58,7 @@ namespace Probit_Calibrator
                             {
                                 case cDeviceDataEnums.eDeviceDataCategory.READ_WRITE:
                                     {
-                                        cDeviceDataEnums.eDeviceDataID_ReadWrite id = cEnum.GetEnum< cDeviceDataEnums.eDeviceDataID_ReadWrite >( ( int ) device_data.m_data_type.m_id, ( cDeviceDataEnums.eDeviceDataID_ReadWrite ) 65535 );
+                                        cDeviceDataEnums.eDeviceDataID_ReadWrite id = cEnum.GetEnum< cDeviceDataEnums.eDeviceDataID_ReadWrite >( device_data.m_data_type.m_id, ( cDeviceDataEnums.eDeviceDataID_ReadWrite ) 65535 );
 
                                         new_device_data_values = true;
                                     }
@@ -66,7 +66,7 @@ namespace Probit_Calibrator
 
                                 case cDeviceDataEnums.eDeviceDataCategory.WRITE_ONLY:
                                     {
-                                        cDeviceDataEnums.eDeviceDataID_WriteOnly id = cEnum.GetEnum< cDeviceDataEnums.eDeviceDataID_WriteOnly >( ( int ) device_data.m_data_type.m_id, ( cDeviceDataEnums.eDeviceDataID_WriteOnly ) 65535 );
+                                        cDeviceDataEnums.eDeviceDataID_WriteOnly id = cEnum.GetEnum< cDeviceDataEnums.eDeviceDataID_WriteOnly >( device_data.m_data_type.m_id, ( cDeviceDataEnums.eDeviceDataID_WriteOnly ) 65535 );
 
                                         switch( id )
                                         {
@@ -84,7 +84,7 @@ namespace Probit_Calibrator
 
                                 case cDeviceDataEnums.eDeviceDataCategory.READ_ONLY:
                                     {
-                                        cDeviceDataEnums.eDeviceDataID_ReadOnly id = cEnum.GetEnum< cDeviceDataEnums.eDeviceDataID_ReadOnly >( ( int ) device_data.m_data_type.m_id, ( cDeviceDataEnums.eDeviceDataID_ReadOnly ) 65535 );
+                                        cDeviceDataEnums.eDeviceDataID_ReadOnly id = cEnum.GetEnum< cDeviceDataEnums.eDeviceDataID_ReadOnly >( device_data.m_data_type.m_id, ( cDeviceDataEnums.eDeviceDataID_ReadOnly ) 65535 );
 
                                         switch( id )
                                         {
@@ -114,7 +114,7 @@ namespace Probit_Calibrator
 
                                 case cDeviceDataEnums.eDeviceDataCategory.CALIBRATION:
                                     {
-                                        cDeviceDataEnums.eDeviceDataID_Calibration id = cEnum.GetEnum< cDeviceDataEnums.eDeviceDataID_Calibration >( ( int ) device_data.m_data_type.m_id, ( cDeviceDataEnums.eDeviceDataID_Calibration ) 65335 );
+                                        cDeviceDataEnums.eDeviceDataID_Calibration id = cEnum.GetEnum< cDeviceDataEnums.eDeviceDataID_Calibration >( device_data.m_data_type.m_id, ( cDeviceDataEnums.eDeviceDataID_Calibration ) 65335 );
 
                                         switch( id )
                                         {
@@ -157,7 +157,7 @@ namespace Probit_Calibrator
                     case cDeviceDataEnums.eDeviceDataCategory.WRITE_ONLY:
                         m_probit_api.SetFrameID( cCalibration.CURRENT_FRAME_ID );
                         m_probit_api.GetDeviceDataValue(
-                            new cDeviceDataType[]{ new cDeviceDataType( category, ( ushort ) 0, null ) }
+                            new cDeviceDataType[]{ new cDeviceDataType( category, 0, null ) }
                         );
                         break;
 

@@ -374,7 +374,7 @@ namespace Probit_Calibrator
                                 , new cDeviceDataType(category, (ushort)eDeviceDataID_ReadWrite.eDeviceDataID_SupplyOnDUT)
                                 , new cDeviceDataType(category, (ushort)eDeviceDataID_ReadWrite.eDeviceDataID_SupplyOnDALI)
                             );
-                            m_probit_api.SetFrameID((ushort)cCalibration.CURRENT_FRAME_ID);
+                            m_probit_api.SetFrameID(cCalibration.CURRENT_FRAME_ID);
                             m_probit_api.GetDeviceDataValue(
                                 new cDeviceDataType(category, (ushort)eDeviceDataID_ReadWrite.eDeviceDataID_DALITerminalDUTConnect)
                                 , new cDeviceDataType(category, (ushort)eDeviceDataID_ReadWrite.eDeviceDataID_DALITerminalPolarityInvert)
@@ -392,7 +392,7 @@ namespace Probit_Calibrator
                         break;
                     case eDeviceDataCategory.eDeviceData_WriteOnly:
                         {
-                            m_probit_api.SetFrameID((ushort)cCalibration.CURRENT_FRAME_ID);
+                            m_probit_api.SetFrameID(cCalibration.CURRENT_FRAME_ID);
                             m_probit_api.GetDeviceDataValue(
                                 new cDeviceDataType(category, (ushort)eDeviceDataID_WriteOnly.eDeviceDataID_CurrentTransmitterLevel)
                             );
@@ -410,7 +410,7 @@ namespace Probit_Calibrator
                                 , new cDeviceDataType(category, (ushort)eDeviceDataID_ReadOnly.eDeviceDataID_DigitalIn, 0x0105)
                                 , new cDeviceDataType(category, (ushort)eDeviceDataID_ReadOnly.eDeviceDataID_DigitalIn, 0x0106)
                                 , new cDeviceDataType(category, (ushort)eDeviceDataID_ReadOnly.eDeviceDataID_DigitalIn, 0x0107));
-                            m_probit_api.SetFrameID((ushort)cCalibration.CURRENT_FRAME_ID);
+                            m_probit_api.SetFrameID(cCalibration.CURRENT_FRAME_ID);
                             m_probit_api.GetDeviceDataValue(
                                 new cDeviceDataType(category, (ushort)eDeviceDataID_ReadOnly.eDeviceDataID_AnalogIn, 0x0100)
                                 , new cDeviceDataType(category, (ushort)eDeviceDataID_ReadOnly.eDeviceDataID_AnalogIn, 0x0101)
@@ -439,7 +439,7 @@ namespace Probit_Calibrator
                                 , new cDeviceDataType(eDeviceDataCategory.eDeviceData_Calibration, (ushort)eDeviceDataID_Calibration.eDeviceDataID_ReceiverThresholdVoltage, 0)
                                 , new cDeviceDataType(eDeviceDataCategory.eDeviceData_Calibration, (ushort)eDeviceDataID_Calibration.eDeviceDataID_ReceiverThresholdVoltage, 1)
                                 );
-                            m_probit_api.SetFrameID((ushort)(cCalibration.CURRENT_FRAME_ID));
+                            m_probit_api.SetFrameID(cCalibration.CURRENT_FRAME_ID);
                             m_probit_api.GetDeviceDataValue(
                                   new cDeviceDataType(eDeviceDataCategory.eDeviceData_Calibration, (ushort)eDeviceDataID_Calibration.eDeviceDataID_AnalogInADCReference, 0x0000 | 0)
                                 , new cDeviceDataType(eDeviceDataCategory.eDeviceData_Calibration, (ushort)eDeviceDataID_Calibration.eDeviceDataID_AnalogInADCReference, 0x0000 | 1)

@@ -94,9 +94,7 @@ namespace Probit_Calibrator
 
         public static double GetTransmitterVoltageFromIndex(int i)
         {
-            double result = ((double)i) / 2.0 - 6.5;
-
-            return result;
+            return ((double)i) / 2.0 - 6.5;
         }
         public const int NUM_ADDITIONAL_ANA_IN_DALI_BUS_REFERENCES = 5;
         public const int NUM_SCOPE_DATA = 32768;
@@ -605,23 +603,23 @@ namespace Probit_Calibrator
                                 new cDeviceDataType(
                                     cDeviceDataEnums.eDeviceDataCategory.CALIBRATION,
                                     (ushort)cDeviceDataEnums.eDeviceDataID_Calibration.DATA_RECEIVER_THRESHOLD_VOLTAGE,
-                                    (ushort)0),
+                                    0),
                                 new cDeviceDataType(
                                     cDeviceDataEnums.eDeviceDataCategory.CALIBRATION,
                                     (ushort)cDeviceDataEnums.eDeviceDataID_Calibration.DATA_RECEIVER_THRESHOLD_VOLTAGE,
-                                    (ushort)1),
+                                    1),
                                 new cDeviceDataType(
                                     cDeviceDataEnums.eDeviceDataCategory.CALIBRATION,
                                     (ushort)cDeviceDataEnums.eDeviceDataID_Calibration.DATA_RECEIVER_THRESHOLD_VOLTAGE,
-                                    (ushort)2),
+                                    2),
                                 new cDeviceDataType(
                                     cDeviceDataEnums.eDeviceDataCategory.CALIBRATION,
                                     (ushort)cDeviceDataEnums.eDeviceDataID_Calibration.DATA_RECEIVER_THRESHOLD_VOLTAGE,
-                                    (ushort)3),
+                                    3),
                                 new cDeviceDataType(
                                     cDeviceDataEnums.eDeviceDataCategory.CALIBRATION,
                                     (ushort)cDeviceDataEnums.eDeviceDataID_Calibration.DATA_RECEIVER_THRESHOLD_VOLTAGE,
-                                    (ushort)4),
+                                    4),
                                 new cDeviceDataType(
                                     cDeviceDataEnums.eDeviceDataCategory.CALIBRATION,
                                     (ushort)cDeviceDataEnums.eDeviceDataID_Calibration.DATA_ANALOG_IN_REFERENCE,
@@ -663,7 +661,7 @@ namespace Probit_Calibrator
         {
             if (m_probit_api != null)
             {
-                m_probit_api.SetFrameID((ushort)(cCalibration.CURRENT_FRAME_ID));
+                m_probit_api.SetFrameID(cCalibration.CURRENT_FRAME_ID);
                 m_probit_api.SetDeviceDataValue(cDeviceData.CreateFromList(category, id, parameter, cList<object>.CreateList(values)));
             }
         }
@@ -671,7 +669,7 @@ namespace Probit_Calibrator
         {
             if (m_probit_api != null)
             {
-                m_probit_api.SetFrameID((ushort)(cCalibration.CURRENT_FRAME_ID));
+                m_probit_api.SetFrameID(cCalibration.CURRENT_FRAME_ID);
                 m_probit_api.GetDeviceDataValue(new cDeviceDataType(category, id, parameter));
             }
         }
@@ -679,7 +677,7 @@ namespace Probit_Calibrator
         {
             if (m_probit_api != null)
             {
-                m_probit_api.SetFrameID((ushort)(cCalibration.CURRENT_FRAME_ID));
+                m_probit_api.SetFrameID(cCalibration.CURRENT_FRAME_ID);
                 m_probit_api.SetDeviceDataValue(cDeviceData.CreateFromList(cDeviceDataEnums.eDeviceDataCategory.CALIBRATION, (ushort)id, parameter, cList<object>.CreateList(value)));
             }
         }

@@ -1405,7 +1405,7 @@ namespace Probit_Calibrator.Dialogs
                         // if target is 0 we have to increment
                         if (m_target_value_x == 0)
                         {
-                            step_value = Convert.ToInt32(m_step_size_x);
+                            step_value = m_step_size_x;
                             if (step_value < 1) step_value = 1;
 
                             m_current_value_x = m_current_value_x + step_value;
@@ -1413,7 +1413,7 @@ namespace Probit_Calibrator.Dialogs
                         // if target is 1 we have to decrement
                         else
                         {
-                            step_value = Convert.ToInt32(m_step_size_x);
+                            step_value = m_step_size_x;
                             if (step_value < 1) step_value = 1;
 
                             m_current_value_x = m_current_value_x - step_value;
@@ -1772,7 +1772,7 @@ namespace Probit_Calibrator.Dialogs
                         // if target is 0 we have to increment
                         if (m_target_value_x <= -1.0)
                         {
-                            step_value = Convert.ToInt32(m_step_size_x);
+                            step_value = m_step_size_x;
                             if (step_value < 1) step_value = 1;
 
                             m_current_value_x = m_current_value_x + step_value;
@@ -1780,14 +1780,14 @@ namespace Probit_Calibrator.Dialogs
                         // if target is 1 we have to decrement as well
                         else if (m_target_value_x >= 1.0)
                         {
-                            step_value = Convert.ToInt32(m_step_size_x);
+                            step_value = m_step_size_x;
                             if (step_value < 1) step_value = 1;
 
                             m_current_value_x = m_current_value_x - step_value;
                         }
                         else
                         {
-                            step_value = Convert.ToInt32(m_step_size_x);
+                            step_value = m_step_size_x;
                             if (step_value < 1) step_value = 1;
 
                             m_current_value_x = m_current_value_x - step_value;
