@@ -145,7 +145,7 @@ namespace Probit_Calibrator
 
                     if (this.m_probit_api.SendDataDirectMode(byte_list))
                     {
-                        Thread.Sleep(0x3e8);
+                        Thread.Sleep(1000);
                     }
                 }
             }
@@ -171,7 +171,7 @@ namespace Probit_Calibrator
 
                     if (this.m_probit_api.SendDataDirectMode(byte_list))
                     {
-                        Thread.Sleep(0x3e8);
+                        Thread.Sleep(1000);
                     }
                 }
             }
@@ -194,7 +194,7 @@ namespace Probit_Calibrator
 
                     if (this.m_probit_api.SendDataDirectMode(byte_list))
                     {
-                        Thread.Sleep(0x3e8);
+                        Thread.Sleep(1000);
                     }
                 }
             }
