@@ -217,8 +217,8 @@ namespace Probit_Calibrator
             if (CurrentConnectedIsPBL2)
             {
                 SetupWait(false);
-                ProbitConstants.Probit.Defines.cBitFrameData frame2 = new ProbitConstants.Probit.Defines.cBitFrameData(halfbit_duration, halfbit_duration, slope, slope, true, 0x11, frame_data | 0x10000UL, 4, false);
-                m_probit_api.BuildSessionBufferBitFrame(true, new ProbitConstants.Probit.Defines.cSessionControl(CURRENT_FRAME_ID, 1, 0, 0, 15000, 15000), frame2);
+                ProbitConstants.Probit.Defines.cBitFrameData frame = new ProbitConstants.Probit.Defines.cBitFrameData(halfbit_duration, halfbit_duration, slope, slope, true, 0x11, frame_data | 0x10000UL, 4, false);
+                m_probit_api.BuildSessionBufferBitFrame(true, new ProbitConstants.Probit.Defines.cSessionControl(CURRENT_FRAME_ID, 1, 0, 0, 15000, 15000), frame);
                 return WaitForEnd(false);
             }
             return false;

@@ -404,11 +404,11 @@ namespace Probit_Calibrator
                                         {
                                             case cDeviceDataEnums.eDeviceDataID_Calibration.DATA_BPS_CURRENT:
                                                 {
-                                                    byte voltage_id = (byte)(v.m_data_type.m_parameters & ANA_IN_DALI_BUS_INDEX);
-                                                    byte current_id = (byte)((v.m_data_type.m_parameters >> 8) & ANA_IN_DALI_BUS_INDEX);
-                                                    if ((current_id >= BPS_CURRENT_MIN_VOLTAGE_INDEX) && (current_id < BPS_VOLTAGE) && (voltage_id < BPS_CURRENT))
+                                                    byte current_id = (byte)(v.m_data_type.m_parameters & ANA_IN_DALI_BUS_INDEX);
+                                                    byte voltage_id = (byte)((v.m_data_type.m_parameters >> 8) & ANA_IN_DALI_BUS_INDEX);
+                                                    if ((voltage_id >= BPS_CURRENT_MIN_VOLTAGE_INDEX) && (voltage_id < BPS_VOLTAGE) && (current_id < BPS_CURRENT))
                                                     {
-                                                        bps_current[current_id, voltage_id] = ((cULong)v.m_values[0]).m_value;
+                                                        bps_current[voltage_id, current_id] = ((cULong)v.m_values[0]).m_value;
                                                     }
                                                     break;
                                                 }
@@ -981,59 +981,59 @@ namespace Probit_Calibrator
         }
         public override string ToString()
         {
-            string r0 = "";
-            r0 += "BPS current:";
+            string result = "";
+            result += "BPS current:";
             for (int i = cProbitDeviceDataPBL2.BPS_CURRENT_MIN_VOLTAGE_INDEX; i < cProbitDeviceDataPBL2.BPS_VOLTAGE; ++i)
             {
                 for (int j = 0; j < cProbitDeviceDataPBL2.BPS_CURRENT; ++j)
                 {
-                    r0 += "\r\n[" + i + "," + j + "] = " + this.bps_current[i,j];
+                    result += "\r\n[" + i + "," + j + "] = " + this.bps_current[i,j];
                 }
             }
-            r0 += "\r\n\r\nBPS voltage:";
+            result += "\r\n\r\nBPS voltage:";
             for (int i = 0; i < cProbitDeviceDataPBL2.BPS_VOLTAGE; ++i)
             {
                 for (int j = 0; j < cProbitDeviceDataPBL2.BPS_CURRENT; ++j)
                 {
-                    r0 += "\r\n[" + i + "," + j + "] = " + this.bps_voltage[i,j];
+                    result += "\r\n[" + i + "," + j + "] = " + this.bps_voltage[i,j];
                 }
             }
-            r0 += "\r\n\r\nTransmitter FET:";
+            result += "\r\n\r\nTransmitter FET:";
             for (int i = 0; i < cProbitDeviceDataPBL2.TRANSMITTER_VOLTAGE; ++i)
             {
-                r0 += "\r\n[" + i + "] = " + this.transmitter_voltage_fet[i];
+                result += "\r\n[" + i + "] = " + this.transmitter_voltage_fet[i];
             }
-            r0 += "\r\n\r\nTransmitter OPA:";
+            result += "\r\n\r\nTransmitter OPA:";
             for (int i = cProbitDeviceDataPBL2.TRANSMITTER_VOLTAGE_OPA_MIN; i < cProbitDeviceDataPBL2.TRANSMITTER_VOLTAGE; ++i)
             {
-                r0 += "\r\n[" + i + "] = " + this.transmitter_voltage_opa[i];
+                result += "\r\n[" + i + "] = " + this.transmitter_voltage_opa[i];
             }
-            r0 += "\r\n\r\nReceiver threshold:";
+            result += "\r\n\r\nReceiver threshold:";
             for (int i = 0; i < cProbitDeviceDataPBL2.RECEIVER_THRESHOLD_NUM_SELECTS; ++i)
             {
-                r0 += "\r\n[" + i + "] = " + this.receiver_threshold_voltage[i];
+                result += "\r\n[" + i + "] = " + this.receiver_threshold_voltage[i];
             }
-            r0 += "\r\n\r\nAnalog in 0 reference:";
+            result += "\r\n\r\nAnalog in 0 reference:";
             for (int i = 0; i < NUM_ANA_IN; ++i)
             {
-                r0 += "\r\n[" + i + "] = " + this.analog_in_reference0[i];
+                result += "\r\n[" + i + "] = " + this.analog_in_reference0[i];
             }
-            r0 += "\r\n\r\nAnalog in 1 reference:";
+            result += "\r\n\r\nAnalog in 1 reference:";
             for (int i = 0; i < NUM_ANA_IN; ++i)
             {
-                r0 += "\r\n[" + i + "] = " + this.analog_in_reference1[i];
+                result += "\r\n[" + i + "] = " + this.analog_in_reference1[i];
             }
-            r0 += "\r\n\r\nAnalog in reference DALI bus:";
+            result += "\r\n\r\nAnalog in reference DALI bus:";
             for (int i = 0; i < NUM_ANA_IN + NUM_ADDITIONAL_ANA_IN_DALI_BUS_REFERENCES; ++i)
             {
-                r0 += "\r\n[" + i + "] = " + this.analog_in_reference_dali_bus[i];
+                result += "\r\n[" + i + "] = " + this.analog_in_reference_dali_bus[i];
             }
-            r0 += "\r\n\r\nScope reference:";
+            result += "\r\n\r\nScope reference:";
             for (int i = 0; i < NUM_ANA_IN; ++i)
             {
-                r0 += "\r\n[" + i + "] = " + this.scope_reference[i];
+                result += "\r\n[" + i + "] = " + this.scope_reference[i];
             }
-            return r0;
+            return result;
         }
     }
 }
