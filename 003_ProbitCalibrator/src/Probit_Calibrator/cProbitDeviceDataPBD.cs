@@ -90,7 +90,7 @@ namespace Probit_Calibrator
                                         {
                                             case cDeviceDataEnums.eDeviceDataID_ReadOnly.ANALOG_IN_DALI_BUS:
                                                 {
-                                                    byte dali_bus  = ( byte ) ( device_data.m_data_type.m_parameters & ANA_IN_DALI_BUS_INDEX );
+                                                    byte dali_bus  = ( byte ) ( device_data.m_data_type.m_parameters & 0xFF );
                                                     bool is_new = ( ( cBool ) device_data.m_values[ 0 ] ).m_value;
                                                     if( dali_bus == ANA_IN_DALI_BUS_INDEX )
                                                     {
@@ -120,9 +120,9 @@ namespace Probit_Calibrator
                                         {
                                             case cDeviceDataEnums.eDeviceDataID_Calibration.ANALOG_IN_DALI_BUS_LEVEL_UINT16:
                                                 {
-                                                    byte min_max = ( byte ) ( device_data.m_data_type.m_parameters & ANA_IN_DALI_BUS_INDEX );
+                                                    byte min_max = ( byte ) ( device_data.m_data_type.m_parameters & 0xFF );
 
-                                                    byte dali_bus = ( byte ) ( ( device_data.m_data_type.m_parameters >> 8 ) & ANA_IN_DALI_BUS_INDEX );
+                                                    byte dali_bus = ( byte ) ( ( device_data.m_data_type.m_parameters >> 8 ) & 0xFF );
 
                                                     if( ( dali_bus == ANA_IN_DALI_BUS_INDEX ) && ( min_max < MIN_MAX ) )
                                                     {

@@ -334,7 +334,7 @@ namespace Probit_Calibrator
                                         {
                                             case cDeviceDataEnums.eDeviceDataID_ReadOnly.DATA_DIGITAL_IN:
                                                 {
-                                                    byte index = (byte)(v.m_data_type.m_parameters & ANA_IN_DALI_BUS_INDEX);
+                                                    byte index = (byte)(v.m_data_type.m_parameters & 0xFF);
                                                     bool is_new = ((cBool)v.m_values[0]).m_value;
                                                     if (index < NUM_DIG_IN)
                                                     {
@@ -345,7 +345,7 @@ namespace Probit_Calibrator
                                                 }
                                             case cDeviceDataEnums.eDeviceDataID_ReadOnly.DATA_ANALOG_IN:
                                                 {
-                                                    byte index = (byte)(v.m_data_type.m_parameters & ANA_IN_DALI_BUS_INDEX);
+                                                    byte index = (byte)(v.m_data_type.m_parameters & 0xFF);
                                                     bool is_new = ((cBool)v.m_values[0]).m_value;
                                                     if (index < NUM_ANA_IN)
                                                     {
@@ -404,8 +404,8 @@ namespace Probit_Calibrator
                                         {
                                             case cDeviceDataEnums.eDeviceDataID_Calibration.DATA_BPS_CURRENT:
                                                 {
-                                                    byte current_id = (byte)(v.m_data_type.m_parameters & ANA_IN_DALI_BUS_INDEX);
-                                                    byte voltage_id = (byte)((v.m_data_type.m_parameters >> 8) & ANA_IN_DALI_BUS_INDEX);
+                                                    byte current_id = (byte)(v.m_data_type.m_parameters & 0xFF);
+                                                    byte voltage_id = (byte)((v.m_data_type.m_parameters >> 8) & 0xFF);
                                                     if ((voltage_id >= BPS_CURRENT_MIN_VOLTAGE_INDEX) && (voltage_id < BPS_VOLTAGE) && (current_id < BPS_CURRENT))
                                                     {
                                                         bps_current[voltage_id, current_id] = ((cULong)v.m_values[0]).m_value;
@@ -414,8 +414,8 @@ namespace Probit_Calibrator
                                                 }
                                             case cDeviceDataEnums.eDeviceDataID_Calibration.DATA_BPS_VOLTAGE:
                                                 {
-                                                    byte voltage_id = (byte)(v.m_data_type.m_parameters & ANA_IN_DALI_BUS_INDEX);
-                                                    byte current_id = (byte)((v.m_data_type.m_parameters >> 8) & ANA_IN_DALI_BUS_INDEX);
+                                                    byte voltage_id = (byte)(v.m_data_type.m_parameters & 0xFF);
+                                                    byte current_id = (byte)((v.m_data_type.m_parameters >> 8) & 0xFF);
                                                     if ((voltage_id < BPS_VOLTAGE) && (current_id < BPS_CURRENT))
                                                     {
                                                         bps_voltage[voltage_id, current_id] = ((cULong)v.m_values[0]).m_value;
@@ -424,7 +424,7 @@ namespace Probit_Calibrator
                                                 }
                                             case cDeviceDataEnums.eDeviceDataID_Calibration.DATA_RECEIVER_THRESHOLD_VOLTAGE:
                                                 {
-                                                    byte id0 = (byte)(v.m_data_type.m_parameters & ANA_IN_DALI_BUS_INDEX);
+                                                    byte id0 = (byte)(v.m_data_type.m_parameters & 0xFF);
                                                     if (id0 < RECEIVER_THRESHOLD_NUM_SELECTS)
                                                     {
                                                         receiver_threshold_voltage[id0] = ((cULong)v.m_values[0]).m_value;
@@ -433,8 +433,8 @@ namespace Probit_Calibrator
                                                 }
                                             case cDeviceDataEnums.eDeviceDataID_Calibration.DATA_ANALOG_IN_REFERENCE:
                                                 {
-                                                    byte id0 = (byte)(v.m_data_type.m_parameters & ANA_IN_DALI_BUS_INDEX);
-                                                    byte id1 = (byte)((v.m_data_type.m_parameters >> 8) & ANA_IN_DALI_BUS_INDEX);
+                                                    byte id0 = (byte)(v.m_data_type.m_parameters & 0xFF);
+                                                    byte id1 = (byte)((v.m_data_type.m_parameters >> 8) & 0xFF);
                                                     if ((id1 == 0) && (id0 < NUM_ANA_IN))
                                                     {
                                                         analog_in_reference0[id0] = ((cUShort)v.m_values[0]).m_value;
@@ -451,7 +451,7 @@ namespace Probit_Calibrator
                                                 }
                                             case cDeviceDataEnums.eDeviceDataID_Calibration.DATA_SCOPE_REFERENCE:
                                                 {
-                                                    byte id0 = (byte)(v.m_data_type.m_parameters & ANA_IN_DALI_BUS_INDEX);
+                                                    byte id0 = (byte)(v.m_data_type.m_parameters & 0xFF);
                                                     if (id0 < NUM_ANA_IN)
                                                     {
                                                         scope_reference[id0] = ((cUChar)v.m_values[0]).m_value;
@@ -460,8 +460,8 @@ namespace Probit_Calibrator
                                                 }
                                             case cDeviceDataEnums.eDeviceDataID_Calibration.DATA_TRANSMITTER_VOLTAGE:
                                                 {
-                                                    byte id0 = (byte)(v.m_data_type.m_parameters & ANA_IN_DALI_BUS_INDEX);
-                                                    byte id1 = (byte)((v.m_data_type.m_parameters >> 8) & ANA_IN_DALI_BUS_INDEX);
+                                                    byte id0 = (byte)(v.m_data_type.m_parameters & 0xFF);
+                                                    byte id1 = (byte)((v.m_data_type.m_parameters >> 8) & 0xFF);
                                                     if ((id1 == 0) && (id0 < TRANSMITTER_VOLTAGE))
                                                     {
                                                         transmitter_voltage_fet[id0] = ((cULong)v.m_values[0]).m_value;
