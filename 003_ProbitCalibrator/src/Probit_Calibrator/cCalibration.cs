@@ -371,7 +371,7 @@ namespace Probit_Calibrator
         }
         #endregion
 
-        #region Helper FUnctions
+        #region Helper Functions
 
         private void UpdateGUICallback()
         {

@@ -55,7 +55,7 @@ namespace Probit_Calibrator.Dialogs
         object[] m_callback_result_info;
         dVoidMethodObjectArray m_short_circuit_callback;
 
-        // auto mode varaiblbes
+        // auto mode variables
         Thread auto_thread;
 
         private enum eAutoMode { NONE, SINGLE_AUTO_MODE, VC_AUTO_MODE, THRESHOLD_STATIC_AUTO_MODE, THRESHOLD_DYNAMIC_AUTO_MODE };
