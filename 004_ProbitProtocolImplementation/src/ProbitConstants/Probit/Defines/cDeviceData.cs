@@ -1,7 +1,7 @@
 // Device data of the Probit devices (part of the missing ProbitConstants, see aProbitDataType.cs).
 // Wire: cDeviceDataType (u8 category, u16 id, u16 parameter; 0 when the id has none), then the values that
 // cDeviceDataEnums' table gives for (category, id), back to back.
-// Several name families (PBL eDeviceData*_..., PBL2 DATA_..., Calibration.cs, cCalibration_new.cs, PBD) name the
+// Several name families (PBL eDeviceData*_..., PBL2 DATA_..., cCalibration.DeviceData.cs, cCalibration.Requests.cs, PBD) name the
 // same data: the PBL2 names hold the numbers and every other name of the same data is an alias with its value.
 using System;
 using System.Collections.Generic;
@@ -197,7 +197,7 @@ namespace ProbitConstants.Probit.Defines
         }
 
         /// <summary>
-        /// cCalibration_new.cs' names of the READ_ONLY ids
+        /// cCalibration.Requests.cs' names of the READ_ONLY ids
         /// </summary>
         public enum eDeviceDataValueTypesPBL
         {
