@@ -73,7 +73,7 @@ namespace GalvoDex
         private volatile bool m_stream_lost_mute;
         #endregion
 
-        #region Initalization
+        #region Initialization
         public cProbitAPI()
 		{
 			m_comport = new cCOMPort(cProbitConnectionInfo.DEFAULT_PROBIT_BAUDRATE);
