@@ -288,8 +288,8 @@ namespace GalvoDex.Communication
                 // Clear Value Types
                 value_type.Clear();
                 // Get Probit Answer
-                eProbitAnswerAndUpdate command = SupportLibrary.Enum.cEnum.GetEnum<eProbitAnswerAndUpdate>(header, eProbitAnswerAndUpdate.UNKNOWN);
-                switch (command)
+                eProbitAnswerAndUpdate answer_header = SupportLibrary.Enum.cEnum.GetEnum<eProbitAnswerAndUpdate>(header, eProbitAnswerAndUpdate.UNKNOWN);
+                switch (answer_header)
                 {
                     case eProbitAnswerAndUpdate.DEVICE_INFORMATION:
                         value_type.Add(typeof(cInformationData));
@@ -717,8 +717,8 @@ namespace GalvoDex.Communication
         /// </summary>
         public bool IsAnswerOrUpdateHeader()
         {
-            eProbitAnswerAndUpdate command = this.GetAnswerHeader();
-            if (command == eProbitAnswerAndUpdate.UNKNOWN)
+            eProbitAnswerAndUpdate answer_header = this.GetAnswerHeader();
+            if (answer_header == eProbitAnswerAndUpdate.UNKNOWN)
             {
                 return false;
             }
@@ -730,8 +730,8 @@ namespace GalvoDex.Communication
         /// </summary>
         public bool IsAnswerHeader()
         {
-            eProbitAnswerAndUpdate command = this.GetAnswerHeader();
-            switch (command)
+            eProbitAnswerAndUpdate answer_header = this.GetAnswerHeader();
+            switch (answer_header)
             {
                 case eProbitAnswerAndUpdate.ACKNOWLEDGE:
                 case eProbitAnswerAndUpdate.NOT_ACKNOWLEDGE:
@@ -750,8 +750,8 @@ namespace GalvoDex.Communication
         /// </summary>
         public bool IsUpdateHeader()
         {
-            eProbitAnswerAndUpdate command = this.GetAnswerHeader();
-            switch (command)
+            eProbitAnswerAndUpdate answer_header = this.GetAnswerHeader();
+            switch (answer_header)
             {
                 case eProbitAnswerAndUpdate.BOOT_COMPLETE:
                 case eProbitAnswerAndUpdate.FRAME_RECEIVED:
@@ -770,8 +770,8 @@ namespace GalvoDex.Communication
         /// </summary>
         public eProbitAnswerResult GetAnswerResult()
         {
-            eProbitAnswerAndUpdate command = this.GetAnswerHeader();
-            switch (command)
+            eProbitAnswerAndUpdate answer_header = this.GetAnswerHeader();
+            switch (answer_header)
             {
                 // Answer
                 case eProbitAnswerAndUpdate.ACKNOWLEDGE:
