@@ -109,7 +109,7 @@ namespace MeasurementAPI.COMPort
                 {
                     return null;
                 }
-                if (host_id >= 0 && host_id < m_comport_device_info.Count && host_pin.Length <= 0)
+                if (host_id >= 0 && host_id < m_comport_device_info.Count && host_pin.Length <= MAX_HOST_PIN_LENGTH)
                 {
                     m_comport_name = m_comport_device_info[host_id].m_device_comport_name;
                     m_comport_client.PortName = m_comport_name;
