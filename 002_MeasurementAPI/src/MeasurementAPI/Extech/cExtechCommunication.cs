@@ -204,13 +204,13 @@ namespace MeasurementAPI.Extech
                 {
                     if (m_api_direct_receive_callback != null)
                     {
-                        List<byte> tail = null;
+                        List<byte> data_copy = null;
                         if (ret)
                         {
-                            tail = cList<byte>.CopyList(data);
+                            data_copy = cList<byte>.CopyList(data);
                         }
 
-                        m_api_direct_receive_callback(last_data_byte.Value, tail);
+                        m_api_direct_receive_callback(last_data_byte.Value, data_copy);
                         
                     }
                 }

@@ -193,14 +193,14 @@ namespace MeasurementAPI.Fluke
 						{
 							if(m_api_direct_receive_callback != null)
 							{
-								List<byte> copy_tail = null;
+								List<byte> data_copy = null;
 
 								if(frame_found == true)
 								{
-									copy_tail = cList<byte>.CopyList(data);
+									data_copy = cList<byte>.CopyList(data);
 								}
 
-								m_api_direct_receive_callback(last_byte.Value, copy_tail);
+								m_api_direct_receive_callback(last_byte.Value, data_copy);
 							}
 						}
 

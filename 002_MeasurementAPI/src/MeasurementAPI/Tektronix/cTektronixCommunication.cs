@@ -182,12 +182,12 @@ namespace MeasurementAPI.Tektronix
                 {
                     if (m_api_direct_receive_callback != null)
                     {
-                        List<Byte> tail_extract_data = null;
+                        List<Byte> data_copy = null;
 
                         if (success)
-                            tail_extract_data = cList<Byte>.CopyList(data);
+                            data_copy = cList<Byte>.CopyList(data);
 
-                        m_api_direct_receive_callback(direct_receive_byte.Value, tail_extract_data);
+                        m_api_direct_receive_callback(direct_receive_byte.Value, data_copy);
                     }
                 }
 
