@@ -134,8 +134,8 @@ namespace MeasurementAPI.TMCL
     {
       byte command = Convert.ToByte((int)m_command & 255);
       byte module = 0;
-      byte dummy = 0;
-      byte axle = 0;
+      byte motor = 0;
+      byte type = 0;
       Int32 value = 0;
       Int32 cksum = 0;
 
@@ -150,8 +150,8 @@ namespace MeasurementAPI.TMCL
             if (m_parameters == null) { return; }
             if (m_parameters.Length != 2) { return; }
             module = (byte)m_parameters[0];
-            dummy = 0;
-            axle = 0;
+            motor = 0;
+            type = 0;
             value = (Int32)m_parameters[1];
           } break;
 
@@ -160,8 +160,8 @@ namespace MeasurementAPI.TMCL
             if (m_parameters == null) { return; }
             if (m_parameters.Length != 1) { return; }
             module = (byte)m_parameters[0];
-            dummy = 0;
-            axle = 0;
+            motor = 0;
+            type = 0;
             value = 0;
           } break;
 
@@ -170,12 +170,12 @@ namespace MeasurementAPI.TMCL
             if (m_parameters == null) { return; }
             if (m_parameters.Length != 4) { return; }
             module = (byte)m_parameters[0];
-            axle = (byte)m_parameters[1];
-            dummy = (byte)m_parameters[2];
+            type = (byte)m_parameters[1];
+            motor = (byte)m_parameters[2];
             value = (Int32)m_parameters[3];
 
-            if (axle > 2) { return; } // 2 bedeutet bereich 0..2
-            if (axle < 2 && dummy > 0) { return; }
+            if (type > 2) { return; } // 2 bedeutet bereich 0..2
+            if (type < 2 && motor > 0) { return; }
           } break;
 
           case (eTMCLCommand.SET_AXIS_PARAMETER):
@@ -184,8 +184,8 @@ namespace MeasurementAPI.TMCL
             if (m_parameters == null) { return; }
             if (m_parameters.Length != 3) { return; }
             module = (byte)m_parameters[0];
-            dummy = 0;
-            axle = (byte)m_parameters[1];
+            motor = 0;
+            type = (byte)m_parameters[1];
             value = (Int32)m_parameters[2];
           } break;
 
@@ -194,8 +194,8 @@ namespace MeasurementAPI.TMCL
             if (m_parameters == null) { return; }
             if (m_parameters.Length != 4) { return; }
             module = (byte)m_parameters[0];
-            dummy = (byte)m_parameters[1];
-            axle = (byte)m_parameters[2];
+            motor = (byte)m_parameters[1];
+            type = (byte)m_parameters[2];
             value = (Int32)m_parameters[3];
           } break;
 
@@ -204,8 +204,8 @@ namespace MeasurementAPI.TMCL
             if (m_parameters == null) { return; }
             if (m_parameters.Length != 3) { return; }
             module = (byte)m_parameters[0];
-            dummy = (byte)m_parameters[1];
-            axle = (byte)m_parameters[2];
+            motor = (byte)m_parameters[1];
+            type = (byte)m_parameters[2];
             value = 0;
           } break;
 
@@ -219,8 +219,8 @@ namespace MeasurementAPI.TMCL
         {
           list.Add(module);
           list.Add(command);
-          list.Add(axle);
-          list.Add(dummy);
+          list.Add(type);
+          list.Add(motor);
           list.Add(Convert.ToByte((value>>24)&255));
           list.Add(Convert.ToByte((value>>16)&255));
           list.Add(Convert.ToByte((value>>8)&255));
