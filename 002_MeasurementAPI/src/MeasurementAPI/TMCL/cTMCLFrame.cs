@@ -269,22 +269,22 @@ namespace MeasurementAPI.TMCL
           for (int i=0;i<protocol_frame_length-1;i++) { cksum += list[i]; }
           if (list[protocol_frame_length-1]==cksum)
           {
-            byte module   = list[0];
-            byte command  = list[1];
-            byte axle     = list[2];
-            byte dummy    = list[3];
+            byte reply_address = list[0];
+            byte module   = list[1];
+            byte status   = list[2];
+            byte command  = list[3];
             Int32 value   = (list[4]<<24) | (list[5]<<16) | (list[6]<<8) | list[7];
             if (remove_data) { list.RemoveRange(0,protocol_frame_length); }
 
-            if (axle==100)
+            if (status==100)
             {
-              cTMCLFrame frame = new cTMCLFrame(eTMCLCommand.ACKNOWLEDGE,module,command,axle,dummy,value);
+              cTMCLFrame frame = new cTMCLFrame(eTMCLCommand.ACKNOWLEDGE,reply_address,module,status,command,value);
               frame.m_frame_length = 9;
               return frame;
             }
             else
             {
-              cTMCLFrame frame = new cTMCLFrame(eTMCLCommand.NOT_ACKNOWLEDGE,module,command,axle,dummy,value);
+              cTMCLFrame frame = new cTMCLFrame(eTMCLCommand.NOT_ACKNOWLEDGE,reply_address,module,status,command,value);
               frame.m_frame_length = 9;
               return frame;
             }
