@@ -316,9 +316,9 @@ namespace MeasurementAPI.Fluke
 
 					int count = list.Count;
 
-					UInt32 d = (UInt32) (list[count-4] << 24 | list[count-3] << 16 | list[count-2] << 8 | list[count-1]);
+					UInt32 frame_end = (UInt32) (list[count-4] << 24 | list[count-3] << 16 | list[count-2] << 8 | list[count-1]);
 
-					if(d == 0x3D3E0D0A)
+					if(frame_end == 0x3D3E0D0A)
 					{
 						// ACK
 
@@ -421,7 +421,7 @@ namespace MeasurementAPI.Fluke
 
 					/////
 					
-					if(d == 0x3F3E0D0A || d == 0x213E0D0A)
+					if(frame_end == 0x3F3E0D0A || frame_end == 0x213E0D0A)
 					{
 						// NACK
 
