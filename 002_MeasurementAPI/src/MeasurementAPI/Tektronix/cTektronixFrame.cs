@@ -10,7 +10,7 @@ namespace MeasurementAPI.Tektronix
 {
     public class cTektronixFrame
     {
-        #region delgate, enums
+        #region delegate, enums
 
         public enum eTektronixCommand
         {
