@@ -1300,7 +1300,7 @@ namespace MeasurementAPI
 			if ((data != null) && (m_is_initialized != false))
 			{
 				// use a copy of the data (prevent race condition in receive!)
-				List<byte> _data = SupportLibrary.List.cList<byte>.CopyList(data);
+				List<byte> data_copy = SupportLibrary.List.cList<byte>.CopyList(data);
 
 				// try phycial layer write
 				bool write_ok = false;
@@ -1308,7 +1308,7 @@ namespace MeasurementAPI
 				{
 					if (m_connected_communication_module != null)
 					{
-						write_ok = m_connected_communication_module.SendData(_data);
+						write_ok = m_connected_communication_module.SendData(data_copy);
 					}
 				}
 
