@@ -232,7 +232,7 @@ namespace Probit_Calibrator
             CURRENT_FRAME_ID = 0xCAFB;
             if (CurrentConnectedIsPBL)
             {
-                if (index < 0 || index >= 6)
+                if (index < 0 || index >= cProbitDeviceDataPBL.NUM_DIG_SW)
                 {
                     return false;
                 }
@@ -250,7 +250,7 @@ namespace Probit_Calibrator
             }
             if (CurrentConnectedIsPBL2)
             {
-                if (index < 0 || index >= 4)
+                if (index < 0 || index >= cProbitDeviceDataPBL2.NUM_DIG_SW)
                 {
                     return false;
                 }
@@ -274,7 +274,7 @@ namespace Probit_Calibrator
             CURRENT_FRAME_ID = 0xCAFB;
             if (CurrentConnectedIsPBL2)
             {
-                if (index < 0 || index >= 4)
+                if (index < 0 || index >= cProbitDeviceDataPBL2.NUM_DIG_OUT)
                 {
                     return false;
                 }
@@ -480,7 +480,7 @@ namespace Probit_Calibrator
                 {
                     selectV = 0;
                 }
-                if (selectV >= 14)
+                if (selectV >= cProbitDeviceDataPBL2.BPS_VOLTAGE)
                 {
                     selectV = 13;
                 }
@@ -488,7 +488,7 @@ namespace Probit_Calibrator
                 {
                     selectC = 0;
                 }
-                if (selectC >= 8)
+                if (selectC >= cProbitDeviceDataPBL2.BPS_CURRENT)
                 {
                     selectC = 7;
                 }
@@ -564,11 +564,11 @@ namespace Probit_Calibrator
             CURRENT_FRAME_ID = 0xCAFB;
             if (CurrentConnectedIsPBL2)
             {
-                if (selectV < 2)
+                if (selectV < cProbitDeviceDataPBL2.BPS_CURRENT_MIN_VOLTAGE_INDEX)
                 {
-                    selectV = 2;
+                    selectV = cProbitDeviceDataPBL2.BPS_CURRENT_MIN_VOLTAGE_INDEX;
                 }
-                if (selectV >= 14)
+                if (selectV >= cProbitDeviceDataPBL2.BPS_VOLTAGE)
                 {
                     selectV = 13;
                 }
@@ -576,7 +576,7 @@ namespace Probit_Calibrator
                 {
                     selectC = 0;
                 }
-                if (selectC >= 8)
+                if (selectC >= cProbitDeviceDataPBL2.BPS_CURRENT)
                 {
                     selectC = 7;
                 }
@@ -603,7 +603,7 @@ namespace Probit_Calibrator
                 {
                     select = 0;
                 }
-                if (select >= 59)
+                if (select >= cProbitDeviceDataPBL2.TRANSMITTER_VOLTAGE)
                 {
                     select = 58;
                 }
@@ -625,11 +625,11 @@ namespace Probit_Calibrator
             CURRENT_FRAME_ID = 0xCAFB;
             if (CurrentConnectedIsPBL2)
             {
-                if (select < 13)
+                if (select < cProbitDeviceDataPBL2.TRANSMITTER_VOLTAGE_OPA_MIN)
                 {
-                    select = 13;
+                    select = cProbitDeviceDataPBL2.TRANSMITTER_VOLTAGE_OPA_MIN;
                 }
-                if (select >= 59)
+                if (select >= cProbitDeviceDataPBL2.TRANSMITTER_VOLTAGE)
                 {
                     select = 58;
                 }
@@ -728,11 +728,11 @@ namespace Probit_Calibrator
                 {
                     port_index = 0;
                 }
-                if (port_index > 1 && port_index != 255)
+                if (port_index > 1 && port_index != cProbitDeviceDataPBL2.ANA_IN_DALI_BUS_INDEX)
                 {
                     port_index = 1;
                 }
-                if (port_index == 255)
+                if (port_index == cProbitDeviceDataPBL2.ANA_IN_DALI_BUS_INDEX)
                 {
                     if (select < 0)
                     {
@@ -760,15 +760,15 @@ namespace Probit_Calibrator
                                                                 (ushort)((port_index << 8) | select), value);
                 if (port_index == 0) m_probit_device_data_pbl2.analog_in_reference0[select] = value;
                 if (port_index == 1) m_probit_device_data_pbl2.analog_in_reference1[select] = value;
-                if (port_index == 255) m_probit_device_data_pbl2.analog_in_reference_dali_bus[select] = value;
+                if (port_index == cProbitDeviceDataPBL2.ANA_IN_DALI_BUS_INDEX) m_probit_device_data_pbl2.analog_in_reference_dali_bus[select] = value;
 
                 return WaitForEnd(true);
             }
             if (CurrentConnectedIsPBD)
             {
-                if (port_index != 255)
+                if (port_index != cProbitDeviceDataPBD.ANA_IN_DALI_BUS_INDEX)
                 {
-                    port_index = 255;
+                    port_index = cProbitDeviceDataPBD.ANA_IN_DALI_BUS_INDEX;
                 }
                 if (select < 0)
                 {
@@ -782,15 +782,15 @@ namespace Probit_Calibrator
 
                 m_probit_device_data_pbd.SetCalibrationDataValue(ProbitConstants.Probit.Defines.cDeviceDataEnums.eDeviceDataID_Calibration.ANALOG_REFERENCE,
                                                                (ushort)((port_index << 8) | select), value);
-                if (port_index == 255) m_probit_device_data_pbd.analog_in_reference_dali_bus[select] = value;
+                if (port_index == cProbitDeviceDataPBD.ANA_IN_DALI_BUS_INDEX) m_probit_device_data_pbd.analog_in_reference_dali_bus[select] = value;
 
                 return WaitForEnd(true);
             }
             if (CurrentConnectedIsPBS)
             {
-                if (port_index != 255)
+                if (port_index != cProbitDeviceDataPBD.ANA_IN_DALI_BUS_INDEX)
                 {
-                    port_index = 255;
+                    port_index = cProbitDeviceDataPBD.ANA_IN_DALI_BUS_INDEX;
                 }
                 if (select < 0)
                 {
@@ -804,7 +804,7 @@ namespace Probit_Calibrator
 
                 m_probit_device_data_pbs.SetCalibrationDataValue(ProbitConstants.Probit.Defines.cDeviceDataEnums.eDeviceDataID_Calibration.ANALOG_REFERENCE,
                                                                (ushort)((port_index << 8) | select), value);
-                if (port_index == 255) m_probit_device_data_pbs.analog_in_reference_dali_bus[select] = value;
+                if (port_index == cProbitDeviceDataPBD.ANA_IN_DALI_BUS_INDEX) m_probit_device_data_pbs.analog_in_reference_dali_bus[select] = value;
 
                 return WaitForEnd(true);
             }

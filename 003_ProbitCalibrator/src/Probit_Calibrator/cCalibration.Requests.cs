@@ -602,7 +602,7 @@ namespace Probit_Calibrator
 
             if (CurrentConnectedIsPBL)
             {
-                if (index < 0 || index >= 8)
+                if (index < 0 || index >= cProbitDeviceDataPBL.NUM_DIG_IN)
                     return false;
 
                 SetupWait(wait_for_end);
@@ -614,7 +614,7 @@ namespace Probit_Calibrator
             }
             else if (CurrentConnectedIsPBL2)
             {
-                if (index < 0 || index >= 2)
+                if (index < 0 || index >= cProbitDeviceDataPBL2.NUM_DIG_IN)
                     return false;
 
                 SetupWait(wait_for_end);
@@ -636,7 +636,7 @@ namespace Probit_Calibrator
 
             if (CurrentConnectedIsPBL)
             {
-                if (index < 0 || index >= 4)
+                if (index < 0 || index >= cProbitDeviceDataPBL.NUM_ANA_IN)
                     return 0;
 
                 SetupWait(wait_for_end);
@@ -648,9 +648,9 @@ namespace Probit_Calibrator
             }
             else if (CurrentConnectedIsPBL2)
             {
-                if (index < 0 || index >= 2)
+                if (index < 0 || index >= cProbitDeviceDataPBL2.NUM_ANA_IN)
                 {
-                    if (index != 255)
+                    if (index != cProbitDeviceDataPBL2.ANA_IN_DALI_BUS_INDEX)
                         return 0;
                 }
 
@@ -658,12 +658,12 @@ namespace Probit_Calibrator
                 m_probit_device_data_pbl2.GetDeviceDataValue(Probit.Defines.cDeviceDataEnums.eDeviceDataCategory.VALUE, (UInt16)Probit.Defines.cDeviceDataEnums.eDeviceDataValueTypesPBL.ANALOG_IN, (UInt16)(index | 256));
                 WaitForEnd(wait_for_end);
 
-                if (index < 2)
+                if (index < cProbitDeviceDataPBL2.NUM_ANA_IN)
                 {
                     is_new = m_probit_device_data_pbl2.analog_in_is_new[index];
                     return m_probit_device_data_pbl2.analog_in[index];
                 }
-                else if (index == 255)
+                else if (index == cProbitDeviceDataPBL2.ANA_IN_DALI_BUS_INDEX)
                 {
                     is_new = m_probit_device_data_pbl2.analog_in_dali_bus_is_new;
                     return m_probit_device_data_pbl2.analog_in_dali_bus;
@@ -671,7 +671,7 @@ namespace Probit_Calibrator
             }
             else if (CurrentConnectedIsPBD)
             {
-                if (index != 255)
+                if (index != cProbitDeviceDataPBD.ANA_IN_DALI_BUS_INDEX)
                     return 0;
 
 
@@ -685,7 +685,7 @@ namespace Probit_Calibrator
             }
             else if (CurrentConnectedIsPBS)
             {
-                if (index != 255)
+                if (index != cProbitDeviceDataPBD.ANA_IN_DALI_BUS_INDEX)
                     return 0;
 
                 SetupWait(wait_for_end);
@@ -708,9 +708,9 @@ namespace Probit_Calibrator
 
             if (CurrentConnectedIsPBL)
             {
-                if (index < 0 || index >= 32768)
+                if (index < 0 || index >= cProbitDeviceDataPBL.NUM_SCOPE_DATA)
                 {
-                    if (index != 65535)
+                    if (index != cProbitDeviceDataPBL.SCOPE_CURRENT_VALUE_INDEX)
                         return 0;
                 }
 
@@ -718,16 +718,16 @@ namespace Probit_Calibrator
                 m_probit_device_data.GetDeviceDataValue(Probit.Defines.cDeviceDataEnums.eDeviceDataCategory.VALUE, (UInt16)Probit.Defines.cDeviceDataEnums.eDeviceDataValueTypesPBL.ANALOG_IN_HIGH_SPEED, (UInt16)index);
                 WaitForEnd(wait_for_end);
 
-                if (index == 65535)
+                if (index == cProbitDeviceDataPBL.SCOPE_CURRENT_VALUE_INDEX)
                     return m_probit_device_data.scope_current_value;
                 else
                     return m_probit_device_data.scope_data[index];
             }
             else if (CurrentConnectedIsPBL2)
             {
-                if (index < 0 || index >= 32768)
+                if (index < 0 || index >= cProbitDeviceDataPBL2.NUM_SCOPE_DATA)
                 {
-                    if (index != 65535)
+                    if (index != cProbitDeviceDataPBL2.SCOPE_CURRENT_VALUE_INDEX)
                         return 0;
                 }
 
@@ -735,7 +735,7 @@ namespace Probit_Calibrator
                 m_probit_device_data_pbl2.GetDeviceDataValue(Probit.Defines.cDeviceDataEnums.eDeviceDataCategory.VALUE, (UInt16)Probit.Defines.cDeviceDataEnums.eDeviceDataValueTypesPBL.ANALOG_IN_HIGH_SPEED, (UInt16)index);
                 WaitForEnd(wait_for_end);
 
-                if (index == 65535)
+                if (index == cProbitDeviceDataPBL2.SCOPE_CURRENT_VALUE_INDEX)
                     return m_probit_device_data_pbl2.scope_current_value;
                 else
                     return m_probit_device_data_pbl2.scope_data[index];

@@ -190,9 +190,9 @@ namespace Probit_Calibrator
             current_map = current_map.Replace(".", ",");
             temperature_map = temperature_map.Replace(".", ",");
 
-            for(int j = 0; j < 8; j++)
+            for(int j = 0; j < cProbitDeviceDataPBL2.BPS_CURRENT; j++)
             {
-                for(int i = 0; i < 14; i++)
+                for(int i = 0; i < cProbitDeviceDataPBL2.BPS_VOLTAGE; i++)
                 {
                     voltage_calibration_data += this.m_probit_device_data_pbl2.bps_voltage[i, j].ToString() + ";";
                     current_calibration_data += this.m_probit_device_data_pbl2.bps_current[i, j].ToString() + ";";
