@@ -571,7 +571,7 @@ namespace Probit_Calibrator
                                     new cDeviceDataType(
                                         cDeviceDataEnums.eDeviceDataCategory.CALIBRATION,
                                         (ushort)cDeviceDataEnums.eDeviceDataID_Calibration.DATA_TRANSMITTER_VOLTAGE,
-                                        (ushort)voltage_id),
+                                        voltage_id),
                                     new cDeviceDataType(
                                         cDeviceDataEnums.eDeviceDataCategory.CALIBRATION,
                                         (ushort)cDeviceDataEnums.eDeviceDataID_Calibration.DATA_TRANSMITTER_VOLTAGE,
