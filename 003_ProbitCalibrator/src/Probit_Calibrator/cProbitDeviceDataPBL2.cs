@@ -175,7 +175,6 @@ namespace Probit_Calibrator
                 }
                 for (int i = 0; i < 2; ++i)
                 {
-                    scope_reference[i] = 0;	
                     scope_reference[i] = 0;
                     analog_in_reference0[i] = 0;
                     analog_in_reference1[i] = 0;
