@@ -114,7 +114,7 @@ namespace Probit_Calibrator
 
                                 case cDeviceDataEnums.eDeviceDataCategory.CALIBRATION:
                                     {
-                                        cDeviceDataEnums.eDeviceDataID_Calibration id = cEnum.GetEnum< cDeviceDataEnums.eDeviceDataID_Calibration >( device_data.m_data_type.m_id, ( cDeviceDataEnums.eDeviceDataID_Calibration ) 65335 );
+                                        cDeviceDataEnums.eDeviceDataID_Calibration id = cEnum.GetEnum< cDeviceDataEnums.eDeviceDataID_Calibration >( device_data.m_data_type.m_id, ( cDeviceDataEnums.eDeviceDataID_Calibration ) 65535 );
 
                                         switch( id )
                                         {

@@ -398,7 +398,7 @@ namespace Probit_Calibrator
                                     }
                                 case cDeviceDataEnums.eDeviceDataCategory.CALIBRATION:
                                     {
-                                        cDeviceDataEnums.eDeviceDataID_Calibration id = cEnum.GetEnum<cDeviceDataEnums.eDeviceDataID_Calibration>(v.m_data_type.m_id, (cDeviceDataEnums.eDeviceDataID_Calibration)65335);
+                                        cDeviceDataEnums.eDeviceDataID_Calibration id = cEnum.GetEnum<cDeviceDataEnums.eDeviceDataID_Calibration>(v.m_data_type.m_id, (cDeviceDataEnums.eDeviceDataID_Calibration)0xFFFF);
                                         switch (id)
                                         {
                                             case cDeviceDataEnums.eDeviceDataID_Calibration.DATA_BPS_CURRENT:
