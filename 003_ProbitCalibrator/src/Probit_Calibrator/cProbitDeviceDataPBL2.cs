@@ -173,7 +173,7 @@ namespace Probit_Calibrator
                 {
                     receiver_threshold_voltage[i] = 0;
                 }
-                for (int i = 0; i < 2; ++i)
+                for (int i = 0; i < NUM_ANA_IN; ++i)
                 {
                     scope_reference[i] = 0;
                     analog_in_reference0[i] = 0;
